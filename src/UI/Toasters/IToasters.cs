@@ -1,0 +1,23 @@
+using System;
+using System.Collections.Generic;
+using System.Windows.Forms;
+using ValvoZa.DW.Scanner;
+using ValvoZa.DW.Updates;
+using ValvoZa.DW.Workflow;
+
+namespace ValvoZa.DW.UI.Toasters
+{
+    interface IToasters
+    {
+        void SetNotifyIcon(NotifyIcon notify);
+        /// <summary>
+        /// Takes a unique device id, not a Driver.
+        /// </summary>
+        void ShowBalloon(string deviceUniqueId);
+        /// <summary>
+        /// The action is called with the driver when install is clicked.
+        /// </summary>
+        void ShowInstallAvailable(Driver driver, Action<Driver> installClickedAction);
+        void ShowUpdatesAvailable(List<Driver> drivers, Action<Driver> updateClicked);
+    }
+}

@@ -1,0 +1,518 @@
+using ValvoZa.DW.Helper;
+using ValvoZa.DW.Licensing;
+using ValvoZa.DW.Scanner;
+using ValvoZa.DW.Trackers;
+using ValvoZa.DW.Utils;
+using ValvoZa.DW.Utils.Helpers;
+using ValvoZa.DW.UserSettings;
+
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Reflection;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Windows.Forms;
+using System.Globalization;
+
+namespace ValvoZa.DW.Updates
+{
+    public class AppUpdate : IUpdate
+    {
+        private Object _mutex = new Object();
+        private bool _cancelRequest = false;
+
+        private string drHelperPath = System.IO.Path.GetTempPath() + "DWInstallHelper.exe";
+        private CheckResult webCheckResult = null;
+
+        public DownloadProgressCallback DownloadProgress;
+
+
+        #region Events
+        public event Action<bool> DownloadEnded;
+        public event Action<bool, Version> CheckEnded;
+        #endregion Events
+
+        public AppUpdate()
+        {
+            Result = new UpdateResult();
+        }
+
+        public void Check(bool async = true)
+        {
+            var thread = new Thread(StartChecking);
+            thread.Start();
+
+            if (!async)
+            {
+                thread.Join();
+            }
+        }
+
+        public void Download(bool async = true)
+        {
+            Thread thread = new Thread(StartDownloading);
+            thread.Start();
+
+            if (!async)
+            {
+                thread.Join();
+            }
+        }
+
+        public void Install(bool async = true)
+        {
+            ThreadStart threadStart = StartInstalling;
+            Thread thread = new Thread(threadStart);
+            thread.Start();
+            if (!async)
+            {
+                thread.Join();
+            }
+        }
+
+        public void Cancel()
+        {
+            _cancelRequest = true;
+        }
+
+        public void IsUpTodate(Action<bool> callback)
+        {
+            new Thread(() =>
+            {
+                webCheckResult = GetLatestVersion();
+
+                var upToDate = CurrentVersion < webCheckResult.AvailableVersion;
+                callback(upToDate);
+            }).Start();
+        }
+
+        public Version CurrentVersion
+        {
+            get
+            {
+                return Assembly.GetExecutingAssembly().GetName().Version;
+            }
+        }
+
+        public UpdateResult Result
+        {
+            get;
+            private set;
+        }
+
+
+        #region Private Methods
+        //returns the latest version offered for download
+        private CheckResult GetLatestVersion()
+        {
+            var checkResult = new CheckResult();
+
+            if (ShouldSkipUpdateCheck())
+            {
+                return new CheckResult()
+                {
+                    AvailableVersion = new Version(0, 0, 0),
+                    Id = "",
+                    Url = "",
+                    Tag = "",
+                    Timestamp = DateTime.Now
+                };
+            }
+
+            var restClient = new RestClient(Links.DownloadTracker);
+
+
+            var content = restClient.MakeRequest();
+            if (string.IsNullOrEmpty(content))
+            {
+                content = "dummy_string";
+            }
+
+            var rgx = new Regex("(\\n|\\r|\\\\|\\\"|\"|{|})");
+            var newText = rgx.Replace(content, "");
+
+            foreach (var line in newText.Split(','))
+            {
+                if (line.Contains("id:"))
+                {
+                    checkResult.Id = line.Replace("id:", "");
+                }
+                else if (line.Contains("url:"))
+                {
+                    checkResult.Url = line.Replace("url:", "");
+                }
+                else if (line.Contains("tag:"))
+                {
+                    checkResult.Tag = line.Replace("tag:", "");
+                }
+                else if (line.Contains("version:"))
+                {
+                    var version = line.Replace("version:", "").Split(' ');
+                    checkResult.AvailableVersion = new Version(version[0]);
+                }
+                else if (line.Contains("timestamp:"))
+                {
+                    DateTime buildTimestamp;
+                    DateTime.TryParse(line.Replace("timestamp:", ""), out buildTimestamp);
+                    checkResult.Timestamp = buildTimestamp;
+                }
+            }
+
+            return checkResult;
+        }
+
+        private void StartDownloading()
+        {
+            lock (_mutex)
+            {
+                try
+                {
+                    DownloadProgressCallback cb = null;
+                    long num;
+                    Result.StartTime = DateTime.Now;
+
+                    if (_cancelRequest)
+                    {
+                        Result.ExitStatus = UpdateTerminationStatus.Canceled;
+                    }
+
+                    //get other critical info
+                    if (webCheckResult == null)
+                    {
+                        webCheckResult = GetLatestVersion();
+                    }
+
+                    webCheckResult.LocalPath = Path.GetTempPath() + webCheckResult.Tag + "_" + webCheckResult.AvailableVersion;
+                    webCheckResult.LocalPath += ".exe";
+
+                    string url = webCheckResult.Url;
+                    string localPath = webCheckResult.LocalPath;
+
+                    if (cb == null)
+                    {
+                        cb = (int progress) =>
+                        {
+                            bool cancel = false;
+                            if (DownloadProgress != null)
+                            {
+                                cancel = DownloadProgress(progress);
+                            }
+
+                            return cancel;
+                        };
+                    }
+
+                    DownloadFile(url, localPath, out num, cb);
+                    webCheckResult.SizeInBytes = num;
+
+                    //set download ended status
+                    Result.ExitStatus = IsDownloadValid() ? UpdateTerminationStatus.Completed : UpdateTerminationStatus.Failed;
+                }
+                catch(Exception ex)
+                {
+                    Result.ExitStatus = UpdateTerminationStatus.Failed;
+                    Logger.Report_Error(ex, "AppUpdate\nStartDownloding");
+                }
+                finally
+                {
+                    Result.EndTime = DateTime.Now;
+                    var downloadSucceeded = Result.ExitStatus == UpdateTerminationStatus.Completed;
+
+                    if (DownloadEnded != null)
+                    {
+                        DownloadEnded(downloadSucceeded);
+                    }
+                }
+
+                _cancelRequest = false;
+            }
+        }
+
+        private void StartInstalling()
+        {
+            lock (_mutex)
+            {
+                Result.StartTime = DateTime.Now;
+
+                try
+                {
+                    if (_cancelRequest)
+                    {
+                        Result.ExitStatus = UpdateTerminationStatus.Canceled;
+                    }
+
+                    if (webCheckResult == null)
+                    {
+                        webCheckResult = GetLatestVersion();
+                        StartDownloading();
+                    }
+
+                    if (IsDownloadValid())
+                    {
+                        ExtractDrHelper();
+
+                        var psiHelper = new ProcessStartInfo()
+                        {
+                            UseShellExecute = true,
+                            WorkingDirectory = Environment.CurrentDirectory,
+                            FileName = drHelperPath,
+                            Verb = "runas",
+                            Arguments = "updateValvoZa;" + "setupPath=" + webCheckResult.LocalPath + " /S /runprogram /D=" + Application.StartupPath
+                        };
+
+                        Process.Start(psiHelper);
+                    }
+                }
+                catch(Exception ex)
+                {
+                    Result.ExitStatus = UpdateTerminationStatus.Failed;
+                    Logger.Report_Error(ex, "AppUpdate\nStartInstalling");
+                }
+                finally
+                {
+                    Result.EndTime = DateTime.Now;
+                    _cancelRequest = false;
+                }
+            }
+        }
+
+        private void StartChecking()
+        {
+            bool upToDate = false;
+
+            lock (_mutex)
+            {
+                try
+                {
+                    if (_cancelRequest)
+                    {
+                        Result.ExitStatus = UpdateTerminationStatus.Canceled;
+                    }
+
+                    webCheckResult = GetLatestVersion();
+                    upToDate = CurrentVersion < webCheckResult.AvailableVersion;
+
+                    if (CheckEnded != null) {
+                        CheckEnded(upToDate, webCheckResult.AvailableVersion);
+                    }
+                }
+                catch(Exception ex)
+                {
+                    Logger.Report_Error(ex, "AppUpdate\nStartChecking");
+
+                    if (CheckEnded != null)
+                    {
+                        CheckEnded(false, null);
+                    }
+                }
+
+                _cancelRequest = false;
+            }
+        }
+
+        private void DownloadFile(string url, string localPath, out long sizeInBytes, DownloadProgressCallback downloadProgress)
+        {
+            var httpReq = WebRequest.Create(new Uri(url));
+            long newLength = 0;
+            sizeInBytes = -1;
+
+            if (_cancelRequest)
+            {
+                Result.ExitStatus = UpdateTerminationStatus.Canceled;
+                return;
+            }
+
+            if (url == null || url == "")
+            {
+                return;
+            }
+
+            if (localPath == null || localPath == "")
+            {
+                return;
+            }
+
+            using (var response = httpReq.GetResponse())
+            {
+                sizeInBytes = response.ContentLength;
+                var buffer = new byte[sizeInBytes];
+
+                using (var strm = response.GetResponseStream())
+                {
+                    using (var fs = new FileStream(localPath, FileMode.Create, FileAccess.Write))
+                    {
+                        int read = 0;
+
+                        do
+                        {
+                            if (_cancelRequest)
+                            {
+                                Result.ExitStatus = UpdateTerminationStatus.Canceled;
+                                return;
+                            }
+
+                            read = strm.Read(buffer, 0, buffer.Length);
+                            newLength += read;
+
+                            int progress = (int)((double)newLength / (double)sizeInBytes * 100.0);
+                            bool cancel = downloadProgress(progress);
+
+                            if (cancel)
+                            {
+                                try
+                                {
+                                    File.Delete(localPath);
+                                }
+                                catch
+                                {
+                                    break;
+                                }
+
+                                break;
+                            }
+
+                            if (read > 0)
+                            {
+                                fs.Write(buffer, 0, read);
+                            }
+                        }
+                        while (read != 0);
+                    }
+                }
+            }
+        }
+
+        private bool IsDownloadValid()
+        {
+            //file has to be downloaded
+            if (webCheckResult.LocalPath == null || webCheckResult.LocalPath == "")
+            {
+                return false;
+            }
+
+            //check if the file exists
+            if (!File.Exists(webCheckResult.LocalPath))
+            {
+                return false;
+            }
+
+            //check if the file size of that the server responded
+            if (webCheckResult.SizeInBytes == -1L)
+            {
+                return false;
+            }
+
+            //check consistency of the file
+            var fileInfo = new FileInfo(webCheckResult.LocalPath);
+            if (fileInfo.Length != webCheckResult.SizeInBytes)
+            {
+                return false;
+            }
+
+            return true;
+        }
+
+        private void ExtractDrHelper()
+        {
+            Stream resource = Assembly.GetExecutingAssembly().GetManifestResourceStream("ValvoZa.Resources.DWInstallHelper.exe");
+
+            if (resource == null)
+            {
+                return;
+            }
+
+            if (File.Exists(drHelperPath))
+            {
+                File.Delete(drHelperPath);
+            }
+
+            FileStream exStream = new FileStream(drHelperPath, FileMode.Create);
+            byte[] arr = new byte[resource.Length];
+
+            resource.Read(arr, 0, (int)resource.Length);
+            exStream.Write(arr, 0, (int)resource.Length);
+            exStream.Flush();
+
+            exStream.Close();
+        }
+
+        #endregion Private Methods
+
+        public void DumpConstants()
+        {
+            ExtractDrHelper();
+
+            Process dup = new Process();
+            string str = Path.GetTempPath() + "DwHelper_dump.txt";
+
+            dup.StartInfo.FileName = Path.GetTempPath() + "DWInstallHelper.exe";
+            dup.StartInfo.Arguments = "/DumpConstants";
+            dup.Start();
+
+            dup.WaitForExit();
+
+            WinApi.AllocConsole();
+
+            Console.WriteLine("Driver Whiz version: " + CurrentVersion + "\n");
+            Console.WriteLine("Build type: PUBLIC \n");
+            Console.WriteLine("UUID: " + Logger.UUID + "\n");
+            Console.WriteLine("Affiliate Id: exampleinternal\n");
+            Console.WriteLine("ClickID: " + Logger.ClickID + "\n");
+            Console.WriteLine("SubSource: " + Logger.SubSource + "\n");
+            Console.WriteLine("JenkinsBuildNumber: 15\n");
+            Console.WriteLine("Build Language: " + GeneralSettings.GetInstance().Language.Value + "\n");
+            Console.WriteLine("\n");
+
+            Console.WriteLine("------------TRACKERS-----------");
+            try {
+ using (StreamReader streamReader = new StreamReader(str))
+ {
+     string val = streamReader.ReadToEnd();
+                Console.WriteLine(val);
+                File.Delete(str);
+ }
+            }
+            catch (Exception) {
+            }
+            Console.WriteLine("\n");
+            Console.WriteLine("Check for updates: " + Links.DownloadTracker + "\n");
+            Console.WriteLine("Register: " + Links.RegisterTracker + "\n");
+            Console.WriteLine("Product page: " + Links.ProductPageTracker + "\n");
+            Console.WriteLine("Support page: " + Links.SupportPageTracker + "\n");
+            Console.WriteLine("Exceptions: " + Links.LogUrlTracker + "\n");
+            Console.WriteLine("Report: " + Links.ReportUrlTracker + "\n");
+            Console.WriteLine("Scant start:" + Links.ScanStartTracker + "\n");
+            Console.WriteLine("Repair:" + Links.RepairTracker + "\n");
+            Console.WriteLine("Quit : " + Links.QuitTracker + "\n");
+            Console.WriteLine("Incomplete scan: " + Links.IncompleteScanTracker + "\n");
+            Console.WriteLine("Details: " + Links.DetailsTracker + "\n");
+            Console.WriteLine("First Scan Launch: " + Links.FirstScanLaunchTracker + "\n");
+
+            Console.WriteLine("\nScanner Trackers :\n\n");
+            {
+                var lsRet = DriversScanner.DumpTrackers();
+                foreach (var v in lsRet)
+                {
+                    Console.WriteLine(v + "\n");
+                }
+
+                Console.WriteLine("Click to exit...");
+                Console.ReadLine();
+            }
+        }
+
+
+        public static bool ShouldSkipUpdateCheck()
+        {
+            try {
+                DateTime currentDate;
+                DateTime buildDate = DateTime.ParseExact(GeneralSettings.GetInstance().BuildDate.Value, "yyyy-MM-dd", CultureInfo.InvariantCulture);
+currentDate = DateTime.Now;
+   return (currentDate.Subtract(buildDate).Days < 30 && License.GetInstance().Status != LicenseStatus.Valid);
+}catch {return false;
+}
+        }
+    }
+}

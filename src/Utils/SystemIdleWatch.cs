@@ -1,0 +1,28 @@
+using System.Windows.Forms;
+using Microsoft.Win32.TaskScheduler;
+using ValvoZa.DW.Utils.TaskScheduler;
+using ValvoZa.DW.Forms;
+using UacHelper;
+using ValvoZa.DW.Extensions;
+
+namespace ValvoZa.DW.Utils {
+    /// <summary>
+    /// system idle event handler
+    /// </summary>
+    /// <param name="e">system idle event args</param>
+    delegate void SystemIdleEventHandler(SystemIdleEventArg e);
+
+    /// <summary>
+    /// system idle state
+    /// </summary>
+    public enum SystemIdleMode {
+        /// <summary>
+        /// the system idle condition start
+        /// </summary>
+        Start = 0,
+        /// <summary>
+        /// the system idle condition end
+        /// </summary>
+        End = 1,
+    }
+}

@@ -1,0 +1,29 @@
+using System.Windows.Forms;
+using Microsoft.Win32.TaskScheduler;
+using Microsoft.Win32;
+using ValvoZa.DW.Utils.TaskScheduler;
+using ValvoZa.DW.Forms;
+using UacHelper;
+using ValvoZa.DW.Extensions;
+
+
+namespace ValvoZa.DW.Utils {
+    /// <summary>
+    /// Raised with the new power state.
+    /// </summary>
+    delegate void SystemPoweModeEventHandler(SystemPowerModeEventArg e);
+
+    /// <summary>
+    /// state of system power mode
+    /// </summary>
+    public enum SystemPowerMode {
+        /// <summary>
+        /// suspend the system
+        /// </summary>
+        Suspend = 0,
+        /// <summary>
+        /// resumed the system
+        /// </summary>
+        Resumed = 1,
+    }
+}
