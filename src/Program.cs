@@ -52,7 +52,7 @@ namespace ValvoZa.DW
                     return;
                 }
 
-                CommandLineArgs commandLineArgs = CmdLineParser.Parse(args);
+                CommandLineArgs commandLineArgs = ProcessCommandLineArgs(args);
 
                 // Logged before the duplicate check, so every launch is recorded, including ones
                 // that exit at once.

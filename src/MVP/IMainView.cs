@@ -4,7 +4,6 @@ using System.Security.Policy;
 using ValvoZa.DW.Scanner;
 using ValvoZa.DW.UI;
 using System.Windows.Forms;
-using static ValvoZa.DW.UI.Overlay;
 
 namespace ValvoZa.DW.MVP
 {

@@ -1,5 +1,4 @@
 using ValvoZa.DW.GUI.Forms;
-using ValvoZa.DW.UI.Language;
 using ValvoZa.DW.UserSettings;
 using System;
 using System.ComponentModel;
@@ -8,7 +7,6 @@ using System.Drawing;
 using System.Reflection;
 using System.Windows.Forms;
 using ValvoZa.DW.UI.Toasters;
-using ValvoZa.DW.UI.WebUI;
 using ValvoZa.DW.Language;
 
 namespace ValvoZa.DW.SystemTray

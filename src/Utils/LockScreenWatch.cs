@@ -1,9 +1,7 @@
 using System.Windows.Forms;
 using Microsoft.Win32.TaskScheduler;
 using ValvoZa.DW.Utils.TaskScheduler;
-using ValvoZa.DW.Forms;
 using UacHelper;
-using ValvoZa.DW.Extensions;
 
 
 namespace ValvoZa.DW.Utils { 

@@ -1,6 +1,5 @@
 using System;
 using Microsoft.Win32;
-using DriversScanner.DW.Utils;
 using ValvoZa.DW.UserSettings;
 
 namespace ValvoZa.DW.Utils

@@ -4,8 +4,7 @@ using System.Collections.Generic;
 using System.Management;
 using System.Runtime.InteropServices;
 
-using ValvoZa.DW.ModelView;
-using ValvoZa.DW.UI.Pages.SystemScan;
+using static ValvoZa.DW.UI.Pages.SystemScan;
 using System.Text;
 
 namespace ValvoZa.DW.Utils

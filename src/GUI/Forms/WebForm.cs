@@ -1,22 +1,19 @@
 using System;
 using System.Text;
-using ValvoZa.DW.Enums;
 using ValvoZa.DW.MVP;
-using ValvoZa.DW.UI.Pages.Update;
+using static ValvoZa.DW.UI.Pages.Update;
 using ValvoZa.DW.Utils;
 using System.Runtime.InteropServices;
-using ValvoZa.DW.MVP.Models;
 using ValvoZa.DW.Utils.Helpers;
-using ValvoZa.DW.UI.Popups.UpdateDrivers;
+using static ValvoZa.DW.UI.Popups.UpdateDrivers;
 using ValvoZa.DW.Scanner;
-using ValvoZa.DW.UI.Pages.SystemScan;
+using static ValvoZa.DW.UI.Pages.SystemScan;
 using Newtonsoft.Json;
-using ValvoZa.DW.UI.Pages.Overview;
-using ValvoZa.DW.UI.Popups.RegisterFlow;
-using ValvoZa.DW.UI.Popups.UpdateAvailable;
-using ValvoZa.DW.UI.Pages.Main;
+using static ValvoZa.DW.UI.Pages.Overview;
+using static ValvoZa.DW.UI.Popups.RegisterFlow;
+using static ValvoZa.DW.UI.Pages.Main;
 using System.Windows.Forms;
-using ValvoZa.DW.UI.Pages.AboutPage;
+using static ValvoZa.DW.UI.Pages.AboutPage;
 using System.Linq;
 
 namespace ValvoZa.DW.GUI.Forms
@@ -913,10 +910,10 @@ namespace ValvoZa.DW.GUI.Forms
 
         public bool islicenceStatusValid()
         {
-            // Only StatusValid counts as valid; every other status returns false.
-            LicenseStatuses licenseStatus = this._presenter.getLicense().Status;
+            // Only Valid counts as valid; every other status returns false.
+            Licensing.LicenseStatus licenseStatus = this._presenter.getLicense().Status;
 
-            if (licenseStatus != LicenseStatuses.StatusValid)
+            if (licenseStatus != Licensing.LicenseStatus.Valid)
             {
                 return false;
             }
@@ -1145,7 +1142,7 @@ namespace ValvoZa.DW.GUI.Forms
                         this.CheckForUpdatesClick();
                     }
                 }
-                else if (id == "register_now_naw")
+                else if (id == "register_now_nav")
                 {
                     this._presenter.RegisterNowButtonClicked();
                 }

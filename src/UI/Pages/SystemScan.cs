@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows.Forms;
 using ValvoZa.DW.Licensing;
+using License = ValvoZa.DW.Licensing.License;
 using System.Linq;
 using Newtonsoft.Json;
 

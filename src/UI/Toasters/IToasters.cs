@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using ValvoZa.DW.Scanner;
 using ValvoZa.DW.Updates;
-using ValvoZa.DW.Workflow;
 
 namespace ValvoZa.DW.UI.Toasters
 {

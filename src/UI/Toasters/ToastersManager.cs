@@ -93,8 +93,8 @@ namespace ValvoZa.DW.UI.Toasters
                 }
 
 
-                // Ignored and already updated drivers are never offered.
-                drivers.RemoveAll(driver => driver.Ignore || driver.ScanState == DriverScanState.Updated);
+                // Ignored, already updated and up-to-date drivers are never offered.
+                drivers.RemoveAll(driver => driver.Ignore || driver.ScanState == DriverScanState.Updated || driver.ScanState == DriverScanState.Installed);
                
                 if (_scanner.IsSingleDeviceScan) {
                     drivers.RemoveAll(driver => !driver.IsDetectedUSBDevice);

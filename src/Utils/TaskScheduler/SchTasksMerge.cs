@@ -7,8 +7,6 @@ using System.IO;
 using System.Xml.Serialization;
 using System.Timers;
 using System.Threading;
-using ValvoZa.DW.Scanner.UUIDdetectors;
-using ValvoZa.DW.Extensions;
 
 namespace ValvoZa.DW.Utils.TaskScheduler {
     /// <summary>
@@ -122,7 +120,7 @@ namespace ValvoZa.DW.Utils.TaskScheduler {
 						Start = ((DailyTrigger)trigger).StartBoundary;
 					} else if (trigger.GetType() == typeof(WeeklyTrigger)) {
 						Start = ((WeeklyTrigger)trigger).StartBoundary;
-						Days = ((WeeklyTrigger)trigger).DaysOfWeek;
+						Days = (Scheduler.Days)((WeeklyTrigger)trigger).DaysOfWeek;
 					}
 				}
 				
