@@ -98,8 +98,7 @@ namespace ValvoZa.DW.MVP
 
         public void Dispose()
         {
-            _scanner.Stop();
-            _scanner.CancelFix();
+            KillScanner();
         }
 
         #endregion
