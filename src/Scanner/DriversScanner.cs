@@ -213,12 +213,8 @@ namespace ValvoZa.DW.Scanner
 
             for (int i = 0; i < instances.Count; i++)
             {
-                _resumed.WaitOne();
-                if (worker.CancellationPending)
-                {
-                    e.Cancel = true;
+                if (IsStopped(worker, e))
                     return;
-                }
 
                 Driver driver = ReadDevice(instances[i], instanceId == null);
                 if (driver != null)
@@ -227,24 +223,27 @@ namespace ValvoZa.DW.Scanner
                 worker.ReportProgress((i + 1) * 100 / instances.Count);
             }
 
-            _resumed.WaitOne();
-            if (worker.CancellationPending)
-            {
-                e.Cancel = true;
+            if (IsStopped(worker, e))
                 return;
-            }
 
             CatalogReply reply = AskServer(drivers);
-            if (worker.CancellationPending)
-            {
-                e.Cancel = true;
+            if (IsStopped(worker, e))
                 return;
-            }
 
             foreach (Driver driver in drivers)
                 Classify(driver, reply.Drivers);
 
             e.Result = new ScanResult { Drivers = drivers, Reply = reply };
+        }
+
+        /// <summary>
+        /// Waits while the scan is paused; true, with the work marked cancelled, once Stop was asked.
+        /// </summary>
+        private bool IsStopped(BackgroundWorker worker, DoWorkEventArgs e)
+        {
+            _resumed.WaitOne();
+            e.Cancel = worker.CancellationPending;
+            return e.Cancel;
         }
 
         /// <summary>
