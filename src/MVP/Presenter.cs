@@ -330,7 +330,7 @@ namespace ValvoZa.DW.MVP
         /// </summary>
         public void SubmitActivationKeyClicked(string key)
         {
-            if (string.IsNullOrEmpty(key) || key.Trim().Length == 0)
+            if (string.IsNullOrWhiteSpace(key))
             {
                 ShowMessageBox(translate.getLangString("Please enter your activation key.", getValueFromXML), Application.ProductName);
                 return;
