@@ -121,6 +121,11 @@ namespace ValvoZa.DW.MVP
                 Overview.Load();
             else if (page == FileName(UIPages.About))
                 AboutPage.GetInstance().Load();
+            else if (page == FileName(UIPages.Settings))
+            {
+                _view.SetSettingsCheckBox("StartScanWhenApplicationLaunches", GeneralSettings.GetInstance().StartScanWhenApplicationLaunches.Value);
+                _view.SetSettingsCheckBox("MinimizeToTrayOnStartup", GeneralSettings.GetInstance().MinimizeToTrayOnStartup.Value);
+            }
         }
 
         private void OnMainPageLoaded()

@@ -68,7 +68,7 @@ namespace ValvoZa.Tests
         }
 
         [Fact]
-        public void GeneralCheckboxTogglesItsSettingAndIsEchoed()
+        public void GeneralCheckboxTogglesItsSettingIsEchoedAndShownOnLoad()
         {
             bool before = GeneralSettings.GetInstance().MinimizeToTrayOnStartup.Value;
 
@@ -76,6 +76,12 @@ namespace ValvoZa.Tests
 
             Assert.Equal(!before, GeneralSettings.GetInstance().MinimizeToTrayOnStartup.Value);
             Assert.Equal(new object[] { "MinimizeToTrayOnStartup", !before }, App.Calls("SetSettingsCheckBox").Single().Arguments);
+
+            // The page shows both stored values when it loads.
+            App.Mark();
+            Presenter.NavigateCompleted("/opt/valvoza/WebUI/en/settings.html");
+            Assert.Equal(new[] { "StartScanWhenApplicationLaunches", "MinimizeToTrayOnStartup" }, App.Calls("SetSettingsCheckBox").Select(call => (string)call.Arguments[0]));
+            Assert.Equal(new object[] { "MinimizeToTrayOnStartup", !before }, App.Calls("SetSettingsCheckBox").Last().Arguments);
         }
     }
 }
