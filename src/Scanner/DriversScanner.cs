@@ -149,11 +149,14 @@ namespace ValvoZa.DW.Scanner
 
         /// <summary>
         /// Scans the one device behind a device interface path, such as a USB device that was just
-        /// plugged in, and adds it to the detected drivers.
+        /// plugged in, and adds it to the detected drivers; only that device keeps
+        /// IsDetectedUSBDevice.
         /// </summary>
         public void ScanDevice(string deviceUniqueId)
         {
             IsSingleDeviceScan = true;
+            foreach (List<Driver> drivers in DetectedDrivers.Values)
+                drivers.ForEach(driver => driver.IsDetectedUSBDevice = false);
             RunScan(InstanceIdFromInterfacePath(deviceUniqueId));
         }
 

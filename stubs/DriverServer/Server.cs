@@ -95,11 +95,13 @@ namespace DriverServer
 
         /// <summary>
         /// For each posted device, the first of its hardware ids that the catalogue holds gives
-        /// the latest driver; the reply lists them by that hardware id.
+        /// the latest driver; the reply lists them by that hardware id. The landing page's image is
+        /// that of the first matched entry that has one.
         /// </summary>
         private string Drivers(string body)
         {
             var drivers = new JObject();
+            string landingPageImage = null;
             foreach (JToken device in JObject.Parse(body)["Devices"])
             {
                 JObject entry = null;
@@ -111,10 +113,16 @@ namespace DriverServer
                     new JProperty("Version", entry["Version"]),
                     new JProperty("Date", entry["Date"]),
                     new JProperty("Image", entry["Image"]),
+                    new JProperty("LandingImage", entry["LandingImage"]),
                     new JProperty("Url", Url + "files/" + (string)entry["File"]));
+                landingPageImage = landingPageImage ?? (string)entry["LandingImage"];
             }
 
-            return new JObject(new JProperty("SystemImage", "images/system.png"), new JProperty("Drivers", drivers)).ToString();
+            var reply = new JObject(new JProperty("SystemImage", "images/system.png"), new JProperty("Drivers", drivers));
+            if (landingPageImage != null)
+                reply["LandingPageImage"] = landingPageImage;
+
+            return reply.ToString();
         }
 
         private void Log(HttpListenerContext context, string name, string body)

@@ -9,10 +9,10 @@ namespace ValvoZa.Tests
 {
     public class ToasterTests : AppTest
     {
-        private static BaseToaster WaitForToaster<T>() where T : BaseToaster
+        private static BaseToaster WaitForToaster<T>(BaseToaster previous = null) where T : BaseToaster
         {
             BaseToaster toaster = null;
-            App.Wait(() => (toaster = App.Field<BaseToaster>(ToastersManager.GetInstance(), "_currentVisibleToaster")) is T, typeof(T).Name + " never showed");
+            App.Wait(() => (toaster = App.Field<BaseToaster>(ToastersManager.GetInstance(), "_currentVisibleToaster")) is T && toaster != previous, typeof(T).Name + " never showed");
             return toaster;
         }
 
@@ -23,7 +23,7 @@ namespace ValvoZa.Tests
         }
 
         [Fact]
-        public void PluggedUsbDeviceIsScannedAndOfferedInTheInstallToaster()
+        public void EachPluggedUsbDeviceIsScannedAndOfferedInItsOwnInstallToaster()
         {
             DeviceTree.LayStandardPC();
 
@@ -32,6 +32,12 @@ namespace ValvoZa.Tests
             BaseToaster toaster = WaitForToaster<InstallAvailable>();
             Assert.Equal(new[] { "USB Receiver" }, Offered(toaster));
             Assert.True((bool)JToken.Parse(App.Field<string>(toaster, "JsonDate"))["IsDetectedUSBDevice"]);
+
+            // A second device that needs a driver gets its own toaster.
+            DeviceTree.Add(@"USB\VID_0A12&PID_0001\6&1b2c", "Bluetooth", "Bluetooth Adapter", @"USB\VID_0A12&PID_0001");
+            View.Raise(view => view.DeviceDetectedEvent += null, @"\\?\USB#VID_0A12&PID_0001#6&1b2c#{a5dcbf10-6530-11d2-901f-00c04fb951ed}");
+
+            Assert.Equal(new[] { "Bluetooth Adapter" }, Offered(WaitForToaster<InstallAvailable>(toaster)));
         }
 
         [Fact]
