@@ -31,9 +31,11 @@ namespace ValvoZa.DW.InstallHelper
 
             if (args[0].StartsWith(UpdateCommand))
             {
-                // The setup's own arguments follow the command; they are handed on as they came.
-                string setupPath = args[0].Substring(UpdateCommand.Length);
-                using (Process setup = Process.Start(setupPath, string.Join(" ", args.Skip(1))))
+                // The setup path, which may hold spaces, runs up to the first argument that starts
+                // with '/'; the setup's own arguments follow and are handed on as they came.
+                int pathParts = args.TakeWhile(arg => !arg.StartsWith("/")).Count();
+                string setupPath = string.Join(" ", args.Take(pathParts)).Substring(UpdateCommand.Length);
+                using (Process setup = Process.Start(setupPath, string.Join(" ", args.Skip(pathParts))))
                 {
                     setup.WaitForExit();
                     return setup.ExitCode;

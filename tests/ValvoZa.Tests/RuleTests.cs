@@ -40,20 +40,42 @@ namespace ValvoZa.Tests
                 DriversScanner.InstanceIdFromInterfacePath(@"\\?\USB#VID_046D&PID_C52B#5&2a3e#{a5dcbf10-6530-11d2-901f-00c04fb951ed}"));
         }
 
-        [Fact]
-        public void EmbeddedInstallHelperDumpsItsConstants()
+        private static string ExtractInstallHelper(string folder)
         {
-            string helper = Path.Combine(Path.GetTempPath(), "DWInstallHelper.exe");
+            Directory.CreateDirectory(folder);
+            string helper = Path.Combine(folder, "DWInstallHelper.exe");
             using (Stream resource = typeof(AppUpdate).Assembly.GetManifestResourceStream("ValvoZa.Resources.DWInstallHelper.exe"))
             using (FileStream file = File.Create(helper))
                 resource.CopyTo(file);
+            return helper;
+        }
+
+        /// <summary>
+        /// Runs the helper and returns the dump that a /DumpConstants run writes.
+        /// </summary>
+        private static string RunInstallHelper(string arguments)
+        {
             string dump = Path.Combine(Path.GetTempPath(), "DwHelper_dump.txt");
             File.Delete(dump);
 
-            using (Process run = Process.Start(helper, "/DumpConstants"))
+            using (Process run = Process.Start(ExtractInstallHelper(Path.GetTempPath()), arguments))
                 run.WaitForExit();
 
-            Assert.Contains("updateValvoZa;setupPath=", File.ReadAllText(dump));
+            return File.ReadAllText(dump);
+        }
+
+        [Fact]
+        public void EmbeddedInstallHelperDumpsItsConstants()
+        {
+            Assert.Contains("updateValvoZa;setupPath=", RunInstallHelper("/DumpConstants"));
+        }
+
+        [Fact]
+        public void InstallHelperRunsASetupWhosePathHoldsASpace()
+        {
+            string setup = ExtractInstallHelper(Path.Combine(Path.GetTempPath(), "setup folder"));
+
+            Assert.Contains("updateValvoZa;setupPath=", RunInstallHelper("updateValvoZa;setupPath=" + setup + " /DumpConstants"));
         }
     }
 }
