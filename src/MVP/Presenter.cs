@@ -55,19 +55,19 @@ namespace ValvoZa.DW.MVP
             _scanner = new DriversScanner();
             _updater = new AppUpdate();
 
-            if (SystemScan.IsInitialized)
+            if (!SystemScan.IsInitialized)
                 SystemScan.InitPage(_view, _scanner, _license, this);
-            if (Overview.IsInitialized)
+            if (!Overview.IsInitialized)
                 Overview.InitPage(_view, _scanner, _license, this);
-            if (AboutPage.IsInitialized)
+            if (!AboutPage.IsInitialized)
                 AboutPage.InitPage(_view, _license, this);
-            if (Update.IsInitialized)
+            if (!Update.IsInitialized)
                 Update.InitPage(_view, _updater);
-            if (RegisterFlow.IsInitialized)
+            if (!RegisterFlow.IsInitialized)
                 RegisterFlow.InitPage(_view, _scanner, this);
-            if (RegisterNow.IsInitialized)
+            if (!RegisterNow.IsInitialized)
                 RegisterNow.InitPage(_view);
-            if (UpdateDrivers.IsInitialized)
+            if (!UpdateDrivers.IsInitialized)
                 UpdateDrivers.InitPage(_view, _scanner);
             Feedback.InitPage(_view, _scanner, this, _license);
             ToastersManager.GetInstance().Init(_scanner, _view);

@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using ValvoZa.DW.Language;
+using ValvoZa.DW.UI.Pages;
 using ValvoZa.DW.Utils;
 using Xunit;
 
@@ -22,6 +23,7 @@ namespace ValvoZa.Tests
         {
             Presenter.OnCheckForUpdatesClick();
 
+            Assert.True(Update.IsInitialized);
             Assert.Equal(0, (int)App.Models().First(model => model.Item1 == "UpdateModel").Item3["State"]);
             App.WaitForModel("UpdateModel", update => (int)update["State"] == 2);
             Assert.Single(App.Calls("ShowWindowInFront"));

@@ -31,6 +31,7 @@ namespace ValvoZa.Tests
 
             JToken summary = App.Scan();
 
+            Assert.True(SystemScan.IsInitialized);
             Assert.Equal("1", (string)summary["Missing"]);
             Assert.Equal("1", (string)summary["OutOfDate"]);
             Assert.Equal("1", (string)summary["UpToDate"]);

@@ -55,6 +55,13 @@ namespace ValvoZa.Tests
             BaseToaster toaster = WaitForToaster<UpdatesAvailable>();
             Assert.Equal(new[] { "Intel(R) Ethernet Connection", "USB Receiver" }, Offered(toaster).OrderBy(name => name));
             Assert.Empty(App.Calls("ShowWindowInFront"));
+
+            // A daily scan with nothing to offer ends the daily mode too.
+            DeviceTree.Clear();
+            DeviceTree.Add(@"HDAUDIO\FUNC_01&VEN_10EC&DEV_0269\4&1", "MEDIA", "Realtek High Definition Audio", @"HDAUDIO\FUNC_01&VEN_10EC&DEV_0269", "6.0.9273.1", "Realtek");
+            Presenter.StartScanOnLaunch(true);
+
+            App.Wait(() => !ToastersManager.GetInstance().IsDailySecretScan, "The next scan would still count as the daily one");
         }
     }
 }

@@ -675,8 +675,8 @@ namespace ValvoZa.DW.GUI.Forms
                 else
                 {
                     this.SetElementValue("popupOnClose_systemHealth", "Poor");
-                    this.SetElementProperty("popupOnClose_TotalErrors", "style.color", "'#008000 !important'");
-                    this.SetElementProperty("popupOnClose_systemHealth", "style.color", "'#008000 !important'");
+                    this.SetElementProperty("popupOnClose_TotalErrors", "style.color", "'#c62828 !important'");
+                    this.SetElementProperty("popupOnClose_systemHealth", "style.color", "'#c62828 !important'");
                 }
             }
         }
@@ -1570,6 +1570,7 @@ namespace ValvoZa.DW.GUI.Forms
             // GuidDevinterfaceUSBDevice.
             notificationHandle = RegisterDeviceNotification(windowHandle, devBroadcastDeviceInterfaceBuffer,
                 0);
+            Marshal.FreeHGlobal(devBroadcastDeviceInterfaceBuffer);
         }
 
         /// <summary>

@@ -62,7 +62,7 @@ namespace ValvoZa.DW.UI.Pages
         public static bool IsInitialized
         {
             get {
-                return _view == null;
+                return _view != null;
             }
         }
 

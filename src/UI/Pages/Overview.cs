@@ -35,7 +35,7 @@ namespace ValvoZa.DW.UI.Pages
 
         public static bool IsInitialized
         {
-            get { return _view == null; }
+            get { return _view != null; }
         }
 
         public static void Load()

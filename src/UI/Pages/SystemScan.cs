@@ -140,7 +140,7 @@ namespace ValvoZa.DW.UI.Pages
 
         public static bool IsInitialized
         {
-            get { return _view == null; }
+            get { return _view != null; }
         }
 
         public static bool IsScannningUsbDevice
@@ -388,7 +388,7 @@ namespace ValvoZa.DW.UI.Pages
                     return list[i];
 
             //search backward for the previous driver to be updated
-            for (int i = 0; i < idxOfDriverToBeIgnored; i++)
+            for (int i = idxOfDriverToBeIgnored - 1; i >= 0; i--)
                 if (list[i].ScanState != DriverScanState.Installed)
                     return list[i];
 

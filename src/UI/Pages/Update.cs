@@ -59,7 +59,7 @@ namespace ValvoZa.DW.UI.Pages
         {
             get
             {
-                return _view == null; ;
+                return _view != null; ;
             }
         }
 

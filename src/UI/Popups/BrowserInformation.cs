@@ -72,7 +72,9 @@ namespace ValvoZa.DW.UI.Popups
         {
             // Throws if the key or value is missing; the caller's catch handles it. Version needs
             // at least major.minor.
-            string version = (string)Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Internet Explorer").GetValue("Version");
+            string version;
+            using (RegistryKey ieKey = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Internet Explorer"))
+                version = (string)ieKey.GetValue("Version");
             Version ieVersion = new Version(version);
             // Example: "8.0.7601.17514" gives true, and "9.11.19041.0" gives false.
             bool res = ieVersion < new Version("9.0");

@@ -33,7 +33,7 @@ namespace ValvoZa.DW.UI.Popups
 
         public static bool IsInitialized
         {
-            get { return _view == null; }
+            get { return _view != null; }
         }
 
         /// <summary>

@@ -102,6 +102,7 @@ namespace ValvoZa.DW.UI.Toasters
 
                 if (drivers.Count == 0)
                 {
+                    IsDailySecretScan = false;
                     return;
                 }
 
