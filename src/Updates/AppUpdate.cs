@@ -11,6 +11,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Reflection;
+using System.Security.Cryptography.X509Certificates;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
@@ -81,9 +82,13 @@ namespace ValvoZa.DW.Updates
         {
             new Thread(() =>
             {
-                webCheckResult = GetLatestVersion();
+                bool upToDate;
+                lock (_mutex)
+                {
+                    webCheckResult = GetLatestVersion();
+                    upToDate = CurrentVersion < webCheckResult.AvailableVersion;
+                }
 
-                var upToDate = CurrentVersion < webCheckResult.AvailableVersion;
                 callback(upToDate);
             }).Start();
         }
@@ -176,6 +181,8 @@ namespace ValvoZa.DW.Updates
                     if (_cancelRequest)
                     {
                         Result.ExitStatus = UpdateTerminationStatus.Canceled;
+                        _cancelRequest = false;
+                        return;
                     }
 
                     //get other critical info
@@ -241,15 +248,19 @@ namespace ValvoZa.DW.Updates
                     if (_cancelRequest)
                     {
                         Result.ExitStatus = UpdateTerminationStatus.Canceled;
+                        return;
                     }
 
-                    if (webCheckResult == null)
+                    if (webCheckResult == null || !IsDownloadValid())
                     {
                         webCheckResult = GetLatestVersion();
                         StartDownloading();
                     }
 
-                    if (IsDownloadValid())
+                    // The setup runs elevated, so it has to carry a trusted signature of the
+                    // publisher that signed this program.
+                    if (IsDownloadValid() && WinApi.IsSignatureTrusted(webCheckResult.LocalPath) &&
+                        X509Certificate.CreateFromSignedFile(webCheckResult.LocalPath).Subject == X509Certificate.CreateFromSignedFile(Application.ExecutablePath).Subject)
                     {
                         ExtractDrHelper();
 
@@ -263,6 +274,10 @@ namespace ValvoZa.DW.Updates
                         };
 
                         Process.Start(psiHelper);
+                    }
+                    else
+                    {
+                        Result.ExitStatus = UpdateTerminationStatus.Failed;
                     }
                 }
                 catch(Exception ex)
@@ -314,7 +329,6 @@ namespace ValvoZa.DW.Updates
 
         private void DownloadFile(string url, string localPath, out long sizeInBytes, DownloadProgressCallback downloadProgress)
         {
-            var httpReq = WebRequest.Create(new Uri(url));
             long newLength = 0;
             sizeInBytes = -1;
 
@@ -334,10 +348,12 @@ namespace ValvoZa.DW.Updates
                 return;
             }
 
+            var httpReq = WebRequest.Create(new Uri(url));
             using (var response = httpReq.GetResponse())
             {
                 sizeInBytes = response.ContentLength;
-                var buffer = new byte[sizeInBytes];
+                // A server that sends no length (-1) is read in blocks; the size is then what came.
+                var buffer = new byte[sizeInBytes >= 0 ? sizeInBytes : 81920];
 
                 using (var strm = response.GetResponseStream())
                 {
@@ -363,6 +379,7 @@ namespace ValvoZa.DW.Updates
                             {
                                 try
                                 {
+                                    fs.Close();
                                     File.Delete(localPath);
                                 }
                                 catch
@@ -379,6 +396,11 @@ namespace ValvoZa.DW.Updates
                             }
                         }
                         while (read != 0);
+
+                        if (sizeInBytes < 0)
+                        {
+                            sizeInBytes = newLength;
+                        }
                     }
                 }
             }
@@ -436,6 +458,7 @@ namespace ValvoZa.DW.Updates
             exStream.Flush();
 
             exStream.Close();
+            resource.Close();
         }
 
         #endregion Private Methods

@@ -33,6 +33,58 @@ namespace ValvoZa.DW.Utils.Helpers
 
         [DllImport("user32.dll")]
         public static extern bool SetForegroundWindow(IntPtr hWnd);
+
+        private static readonly Guid WINTRUST_ACTION_GENERIC_VERIFY_V2 = new Guid("00AAC56B-CD44-11d0-8CC2-00C04FC295EE");
+
+        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+        private class WINTRUST_FILE_INFO
+        {
+            public int cbStruct = Marshal.SizeOf(typeof(WINTRUST_FILE_INFO));
+            public string pcwszFilePath;
+            public IntPtr hFile = IntPtr.Zero;
+            public IntPtr pgKnownSubject = IntPtr.Zero;
+        }
+
+        /// <summary>
+        /// No UI (2), no revocation check (0), a file (1).
+        /// </summary>
+        [StructLayout(LayoutKind.Sequential)]
+        private class WINTRUST_DATA
+        {
+            public int cbStruct = Marshal.SizeOf(typeof(WINTRUST_DATA));
+            public IntPtr pPolicyCallbackData = IntPtr.Zero;
+            public IntPtr pSIPClientData = IntPtr.Zero;
+            public int dwUIChoice = 2;
+            public int fdwRevocationChecks = 0;
+            public int dwUnionChoice = 1;
+            public IntPtr pFile;
+            public int dwStateAction = 0;
+            public IntPtr hWVTStateData = IntPtr.Zero;
+            public IntPtr pwszURLReference = IntPtr.Zero;
+            public int dwProvFlags = 0;
+            public int dwUIContext = 0;
+        }
+
+        [DllImport("wintrust.dll", CharSet = CharSet.Unicode)]
+        private static extern int WinVerifyTrust(IntPtr hwnd, [MarshalAs(UnmanagedType.LPStruct)] Guid pgActionID, WINTRUST_DATA pWVTData);
+
+        /// <summary>
+        /// True when the file's Authenticode signature is intact and chains to a trusted root.
+        /// </summary>
+        public static bool IsSignatureTrusted(string filePath)
+        {
+            IntPtr fileInfo = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(WINTRUST_FILE_INFO)));
+            Marshal.StructureToPtr(new WINTRUST_FILE_INFO { pcwszFilePath = filePath }, fileInfo, false);
+            try
+            {
+                return WinVerifyTrust(new IntPtr(-1), WINTRUST_ACTION_GENERIC_VERIFY_V2, new WINTRUST_DATA { pFile = fileInfo }) == 0;
+            }
+            finally
+            {
+                Marshal.DestroyStructure(fileInfo, typeof(WINTRUST_FILE_INFO));
+                Marshal.FreeHGlobal(fileInfo);
+            }
+        }
     }
 
     public static class WindowFocus
