@@ -245,6 +245,8 @@ namespace ValvoZa.DW.Utils
             // Reset must follow WaitAll, because Stop set CancelRequested and would otherwise
             // abort every later search.
             WaitHandle.WaitAll(WaitHandles);
+            foreach (ManualResetEvent handle in WaitHandles)
+                handle.Close();
 
             Reset();
 

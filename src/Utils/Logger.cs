@@ -147,7 +147,7 @@ namespace ValvoZa.DW.Utils
                     );
 
 				// Error logs go out as a GET query, while Report posts its log as a form body.
-				var url = String.Format("{0}&log={1}", Links.LogUrlTracker, log.ToString());
+				var url = String.Format("{0}&log={1}", Links.LogUrlTracker, Uri.EscapeDataString(log.ToString()));
 
                 // Returns once the send thread has started; the request may still be running.
                 Logger.AsyncReport(url);
@@ -312,7 +312,7 @@ namespace ValvoZa.DW.Utils
                     Logger.RemoveInvalidCharactersFromJSON2(SystemInfo.ChosenInfo));
                 report += "}";
 
-                String url = String.Format("{0}&report={1}", trackerUrl, report);
+                String url = String.Format("{0}&report={1}", trackerUrl, Uri.EscapeDataString(report));
                 Logger.AsyncReport(url);
             }
             catch (Exception ex)

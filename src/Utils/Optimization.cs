@@ -27,8 +27,8 @@ namespace ValvoZa.DW.Utils
 				if(rk.GetValue(AppName) == null)
 				{
 					rk.SetValue("ValvoZa.exe", "8000", RegistryValueKind.DWord);
-					rk.Close();
 				}
+				rk.Close();
 			}
 		}
 

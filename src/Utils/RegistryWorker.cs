@@ -43,6 +43,7 @@ namespace ValvoZa.DW.Utils
                     // The "as string" cast turns a non-string value into null, which falls through
                     // to the settings.
                     res = key.GetValue("UID") as string;
+                    key.Close();
                     if (!string.IsNullOrEmpty(res))
                     {
                         // Braces are stripped the same way as for the -UID= argument, so "{AB-12}"
@@ -88,6 +89,7 @@ namespace ValvoZa.DW.Utils
                 if (key != null)
                 {
                     res = key.GetValue("ClickID") as string;
+                    key.Close();
                     if (!string.IsNullOrEmpty(res))
                     {
                         // A registry value wins and is copied into settings, so later reads still
@@ -132,6 +134,7 @@ namespace ValvoZa.DW.Utils
                 if (key != null)
                 {
                     res = key.GetValue("SubSource") as string;
+                    key.Close();
                     if ((res != null) && (res != ""))
                     {
                         gs.SubSource.Value = res;
@@ -157,7 +160,7 @@ namespace ValvoZa.DW.Utils
                 Notifier.DebugError(ex);
             }
 
-            return test_UUID;
+            return test_subSource;
         }
     }
 }

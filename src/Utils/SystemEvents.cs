@@ -91,7 +91,7 @@ namespace ValvoZa.DW.Utils
         [DllImport("user32.dll")]
         static extern bool GetLastInputInfo(ref LASTINPUTINFO plii);
         [DllImport("kernel32.dll")]
-        static extern int GetTickCount();
+        static extern uint GetTickCount();
 
         /// <summary>
         /// wParam codes that come with WM_POWERBROADCAST.
@@ -140,23 +140,23 @@ namespace ValvoZa.DW.Utils
                             break;
                         case PBT_APMSUSPEND:
                             description = "Suspending Operation. ";
-                            PowerMode(new SystemPowerModeEventArg(SystemPowerMode.Suspend, description));
+                            PowerMode?.Invoke(new SystemPowerModeEventArg(SystemPowerMode.Suspend, description));
                             break;
                         case PBT_APMSTANDBY:
                             // Standby is reported as Suspend with an empty description.
-                            PowerMode(new SystemPowerModeEventArg(SystemPowerMode.Suspend, description));
+                            PowerMode?.Invoke(new SystemPowerModeEventArg(SystemPowerMode.Suspend, description));
                             break;
                         case PBT_APMRESUMECRITICAL:
                             description = "Resuming After Critical Suspension.";
-                            PowerMode(new SystemPowerModeEventArg(SystemPowerMode.Resumed, description));
+                            PowerMode?.Invoke(new SystemPowerModeEventArg(SystemPowerMode.Resumed, description));
                             break;
                         case PBT_APMRESUMESUSPEND:
                             description = "Resuming After Suspension.";
-                            PowerMode(new SystemPowerModeEventArg(SystemPowerMode.Resumed, description));
+                            PowerMode?.Invoke(new SystemPowerModeEventArg(SystemPowerMode.Resumed, description));
                             break;
                         case PBT_APMRESUMESTANDBY:
                             description = "Resuming After Sleep.";
-                            PowerMode(new SystemPowerModeEventArg(SystemPowerMode.Resumed, description));
+                            PowerMode?.Invoke(new SystemPowerModeEventArg(SystemPowerMode.Resumed, description));
                             break;
                         case PBT_APMBATTERYLOW:
                             description = "Battery Power Low.";
@@ -171,13 +171,9 @@ namespace ValvoZa.DW.Utils
                         // subscribers may see Resumed more than once.
                         case PBT_APMRESUMEAUTOMATIC:
                             description = "Operation Resuming Automatically.";
-                            PowerMode(new SystemPowerModeEventArg(SystemPowerMode.Resumed, description));
+                            PowerMode?.Invoke(new SystemPowerModeEventArg(SystemPowerMode.Resumed, description));
                             break;
                     }
-                }
-                else
-                {
-                    base.WndProc(ref m);
                 }
             }
             catch (Exception ex)
@@ -210,7 +206,7 @@ namespace ValvoZa.DW.Utils
                             {
                                 // Idle is raised on this background thread, not the UI thread.
                                 // Handlers that touch controls must marshal to the UI thread.
-                                Idle(new SystemIdleEventArg(SystemIdleMode.Start));
+                                Idle?.Invoke(new SystemIdleEventArg(SystemIdleMode.Start));
                                 _idle = true;
                             }
                         }
@@ -221,7 +217,7 @@ namespace ValvoZa.DW.Utils
                             {
                                 if (_idle)
                                 {
-                                    Idle(new SystemIdleEventArg(SystemIdleMode.End));
+                                    Idle?.Invoke(new SystemIdleEventArg(SystemIdleMode.End));
                                     _idle = false;
                                 }
                             }
@@ -290,7 +286,7 @@ namespace ValvoZa.DW.Utils
                 lock (_lockMutex)
                 {
                     _isLocked = true;
-                    LockState(new SystemLockEventArg(SystemLockState.Locked));
+                    LockState?.Invoke(new SystemLockEventArg(SystemLockState.Locked));
                 }
             }
             else
@@ -299,7 +295,7 @@ namespace ValvoZa.DW.Utils
                     lock (_lockMutex)
                     {
                         _isLocked = false;
-                        LockState(new SystemLockEventArg(SystemLockState.Unlocked));
+                        LockState?.Invoke(new SystemLockEventArg(SystemLockState.Unlocked));
                     }
                 }
         }

@@ -324,7 +324,7 @@ namespace ValvoZa.DW.Utils
             // name.
             if (addCaptions)
                 return getInfo(wmiClass, wmiProperty, wmiProperty, wmiName);
-            return getInfo(wmiClass, wmiProperty, null, false);
+            return getInfo(wmiClass, wmiProperty, null, wmiName);
         }
 
         /// <summary>
@@ -532,6 +532,7 @@ namespace ValvoZa.DW.Utils
                     RegistryKey registryKey = Registry.LocalMachine;
                     registryKey = registryKey.OpenSubKey("HARDWARE\\DESCRIPTION\\System\\CentralProcessor\\0");
                     object RegValue = registryKey.GetValue("ProcessorNameString");
+                    registryKey.Close();
                     proc = RegValue.ToString();
                     RAM = Convert.ToString((Utils.OSVersionInfo.TotalRAM / (ulong)Math.Pow(1024, 2))) + " MB RAM";
                     OS = "Microsoft Windows " + Utils.OSVersionInfo.OperatingSystem.ToString().Replace("Win", "");
@@ -644,8 +645,8 @@ namespace ValvoZa.DW.Utils
                 {
                     var data = (ManagementObject)mo;
                     // Only the first instance of each class is read.
-                    _vendorName = (string)data["Vendor"];
-                    _systemVersion = (string)data["Version"];
+                    _vendorName = (string)data["Vendor"] ?? "";
+                    _systemVersion = (string)data["Version"] ?? "";
                     break;
                 }
 
@@ -653,7 +654,7 @@ namespace ValvoZa.DW.Utils
                 foreach (ManagementBaseObject mo in wmiClass.GetInstances())
                 {
                     var obj = (ManagementObject)mo;
-                    _modelName = (string)obj["Model"];
+                    _modelName = (string)obj["Model"] ?? "";
                     break;
                 }
                 

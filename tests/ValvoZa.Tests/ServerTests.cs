@@ -1,6 +1,9 @@
 using System.IO;
+using System.Net;
+using System.Threading.Tasks;
 using ValvoZa.DW.Scanner;
 using ValvoZa.DW.UI.Popups;
+using ValvoZa.DW.Utils;
 using Xunit;
 
 namespace ValvoZa.Tests
@@ -29,6 +32,25 @@ namespace ValvoZa.Tests
             Assert.Contains("The adapter drops the link", Log("feedback"));
             Assert.Contains("Intel(R) Ethernet Connection", Log("feedback"));
             Assert.Equal((int)Feedback.States.FailedInstallThanks, (int)App.LastModel("FeedbackModel")["State"]);
+        }
+
+        [Fact]
+        public async Task CustomReportReachesItsTrackerWhole()
+        {
+            var tracker = new HttpListener();
+            string url = "http://localhost:" + App.FreePort() + "/";
+            tracker.Prefixes.Add(url);
+            tracker.Start();
+            var hit = tracker.GetContextAsync();
+
+            Logger.Report_Custom("Quit", url + "?leadTrackerId=9049");
+
+            Assert.Same(hit, await Task.WhenAny(hit, Task.Delay(20000, TestContext.Current.CancellationToken)));
+            string report = (await hit).Request.QueryString["report"];
+            (await hit).Response.Close();
+            tracker.Stop();
+            Assert.StartsWith("{\"log_type\" : \"Quit\", \"app_version\" : \"" + Logger.ApplicationVersion + "\"", report);
+            Assert.EndsWith("} }", report);
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Xml.Linq;
 using Microsoft.Win32.TaskScheduler;
 using Newtonsoft.Json.Linq;
@@ -54,6 +55,26 @@ namespace ValvoZa.Tests
             Assert.Equal(Scheduler.Days.MON | Scheduler.Days.WED, task.Days);
             Assert.Equal(new DateTime(2027, 1, 5, 9, 30, 0), task.Start);
             Assert.Equal("05/01/2027", (string)Get("DateAndTime")["Date"]["Value"]);
+        }
+
+        [Fact]
+        public void RemovedTaskNeitherFiresNorComesBackFromItsFile()
+        {
+            string file = Path.Combine(App.Folder, "removed.bin");
+            int fired = 0;
+            EventHandler<TaskInfoEventArgs> count = (sender, e) => fired += e.Args == "-removed" ? 1 : 0;
+            TaskInfo.Activated += count;
+            var tasks = new Tasks();
+            tasks.Add(new TaskInfo("Removed", "/bin/true", "-removed", "", TaskTriggerType.Daily, DateTime.Now.AddSeconds(2), Scheduler.Days.None, TaskType.Internal));
+            tasks.Save(file);
+
+            tasks.Remove("Removed");
+            tasks.Save(file);
+            Thread.Sleep(2500);
+            TaskInfo.Activated -= count;
+
+            Assert.Equal(0, fired);
+            Assert.Empty(Tasks.Load(file));
         }
 
         [Fact]

@@ -70,7 +70,7 @@ namespace ValvoZa.DW.Utils.TaskScheduler {
 		/// Each instance owns its own timer, so an internal task fires at most once per Update call
 		/// and then waits for the next Update.
 		/// </summary>
-		System.Timers.Timer timer = new System.Timers.Timer();
+		internal System.Timers.Timer timer = new System.Timers.Timer();
         /// <summary>
         /// Any exception here is logged rather than thrown, so a half-filled TaskInfo can still be
         /// returned to the caller.
@@ -249,8 +249,11 @@ namespace ValvoZa.DW.Utils.TaskScheduler {
                 if (xs != null) {
                     using (FileStream fs = new FileStream(fileName, FileMode.Open, FileAccess.Read)) {
                         // Deserializing creates a new Tasks, which starts its own midnight timer,
-                        // and its items are built through the parameterless TaskInfo constructor.
+                        // and its items are built through the parameterless TaskInfo constructor;
+                        // the empty list's timer is released.
+                        Tasks empty = info;
                         info = xs.Deserialize(fs) as Tasks;
+                        empty.timer.Dispose();
                     }
                     if (info == null) { info = new Tasks(); }
                 }
@@ -274,12 +277,11 @@ namespace ValvoZa.DW.Utils.TaskScheduler {
             this.Save(DefaultFileName);
         }
         /// <summary>
-        /// An empty list is never written, so removing the last task leaves the old file on disk
-        /// and it will load again.
+        /// An empty list is written too, so removing the last task empties the file.
         /// </summary>
         public static void Save(string fileName, Tasks tasks) {
             if (string.IsNullOrEmpty(fileName)) return;
-            if (tasks == null || tasks.Count < 1) return;
+            if (tasks == null) return;
 
             try {
                 XmlSerializer xs = new XmlSerializer(typeof(Tasks));
@@ -298,10 +300,12 @@ namespace ValvoZa.DW.Utils.TaskScheduler {
         public void Remove(string taskName) {
             try {
                 // Walks backwards so RemoveAt does not shift the items still to be checked; every
-                // entry with that name is removed.
+                // entry with that name is removed, and its timer stopped.
                 for (int i = Count - 1; i >= 0; i--) {
-                    if (this[i].Name == taskName)
+                    if (this[i].Name == taskName) {
+                        this[i].timer.Stop();
                         this.RemoveAt(i);
+                    }
                 }
             } catch (Exception) { }
         }

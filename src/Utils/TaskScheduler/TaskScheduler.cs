@@ -254,7 +254,10 @@ namespace ValvoZa.DW.Utils.TaskScheduler
                 // then fail inside the call.
                 CreateTask(taskInfo.Name, taskInfo.ExecPath, taskInfo.Args, taskInfo.Description, trigger, taskInfo.Type, addToTasks);
             }
-            catch (Exception) { }
+            catch (Exception ex)
+            {
+                Logger.Report_Error(ex, "Scheduler\nCreateTask");
+            }
         }
 
         public static void CreateWeeklyTask(string taskName, string execPath, string args, string description, Days days, DateTime start, TaskType taskType)
