@@ -242,12 +242,12 @@ namespace ValvoZa.DW.Utils
 
         private static string HDD_ID()
         {
-            return RemoveSpaces(getInfo("Win32_DiskDrive", new string[] { "Caption", "ProgressModel", "Manufacturer", "Signature", "DeviceID", "Size" }, "HDD", true));
+            return RemoveSpaces(getInfo("Win32_DiskDrive", new string[] { "Caption", "Model", "Manufacturer", "Signature", "DeviceID", "Size" }, "HDD", true));
         }
 
         private static string System_ID()
         {
-            return RemoveSpaces(getInfo("Win32_ComputerSystem", new string[] { "Name", "ProgressModel", "Manufacturer", "OEMStringArray" }, "System", true));
+            return RemoveSpaces(getInfo("Win32_ComputerSystem", new string[] { "Name", "Model", "Manufacturer", "OEMStringArray" }, "System", true));
         }
 
         private static string RAM_ID()
@@ -257,7 +257,7 @@ namespace ValvoZa.DW.Utils
 
         private static string MotherBoard_ID()
         {
-            return RemoveSpaces(getInfo("Win32_BaseBoard", new string[] { "Name", "ProgressModel", "Manufacturer", "Product", "SerialNumber", "OtherIdentifyingInfo" }, "MainBoard", true));
+            return RemoveSpaces(getInfo("Win32_BaseBoard", new string[] { "Name", "Model", "Manufacturer", "Product", "SerialNumber", "OtherIdentifyingInfo" }, "MainBoard", true));
         }
 
         private static string VideoCard_ID()
