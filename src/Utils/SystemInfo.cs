@@ -417,16 +417,16 @@ namespace ValvoZa.DW.Utils
         {
             get
             {
-                StringBuilder SB = new StringBuilder();
+                StringBuilder info = new StringBuilder();
 
-                SB.Append(System + ", ");
-                SB.Append(CPU + ", ");
-                SB.Append(MotherBoard + ", ");
-                SB.Append(RAM + ", ");
+                info.Append(System + ", ");
+                info.Append(CPU + ", ");
+                info.Append(MotherBoard + ", ");
+                info.Append(RAM + ", ");
                 // The OS part comes from OSVersionInfo instead of the cached OS string.
-                SB.Append(OSVersionInfo.OperatingSystemInfo);
+                info.Append(OSVersionInfo.OperatingSystemInfo);
 
-                return "{ " + SB.ToString() + " }";
+                return "{ " + info.ToString() + " }";
             }
         }
 
@@ -434,18 +434,18 @@ namespace ValvoZa.DW.Utils
         {
             get
             {
-                StringBuilder SB = new StringBuilder();
+                StringBuilder info = new StringBuilder();
 
-                SB.AppendLine(CPU);
-                SB.AppendLine(MotherBoard);
-                SB.AppendLine(BIOS);
-                SB.AppendLine(OS);
-                SB.AppendLine(RAM);
-                SB.AppendLine(HDD);
-                SB.AppendLine(VideoCard);
-                SB.AppendLine(MAC);
+                info.AppendLine(CPU);
+                info.AppendLine(MotherBoard);
+                info.AppendLine(BIOS);
+                info.AppendLine(OS);
+                info.AppendLine(RAM);
+                info.AppendLine(HDD);
+                info.AppendLine(VideoCard);
+                info.AppendLine(MAC);
 
-                return SB.ToString();
+                return info.ToString();
             }
         }
 
@@ -471,17 +471,17 @@ namespace ValvoZa.DW.Utils
                     }
                 }
             }
-            catch (Exception err) { Logger.Report_Error(err, "SystemInfoModel\nRemoveSpaces", text); }
+            catch (Exception err) { Logger.Report_Error(err, "SystemInfo\nRemoveSpaces", text); }
 
             return newText.ToString();
         }
 
         private static void AssembleFriendlySystemInfo()
         {
-            string OS = "";
+            string osName = "";
             string arch = "";
-            string RAM = "0";
-            string proc = "";
+            string ramSize = "0";
+            string processor = "";
 
             // After ApplyFilters, each comma-separated piece looks like ' Caption Microsoft
             // Windows...', so it is matched by its leading property name.
@@ -495,7 +495,7 @@ namespace ValvoZa.DW.Utils
                 {
                     // The leading space keeps keys that merely end in "Caption" from matching.
                     if (OSInfo[i].Contains(" Caption "))
-                        OS += OSInfo[i].Replace(" Caption ", "");
+                        osName += OSInfo[i].Replace(" Caption ", "");
 
                     else if (OSInfo[i].Contains("Architecture "))
                         arch += OSInfo[i].Replace("Architecture ", "");
@@ -506,46 +506,46 @@ namespace ValvoZa.DW.Utils
                     {
                         // Capacity is given in bytes and the modules are summed in MB; for example
                         // 8589934592 / 1024^2 = 8192.
-                        var r = Convert.ToDouble(RAM) + Convert.ToDouble(RAMInfo[i].Replace("Capacity ", "")) / Math.Pow(1024, 2);
-                        RAM = r.ToString();
+                        var r = Convert.ToDouble(ramSize) + Convert.ToDouble(RAMInfo[i].Replace("Capacity ", "")) / Math.Pow(1024, 2);
+                        ramSize = r.ToString();
                     }
                 }
                 for (int i = 0; i < CPUInfo.Length; i++)
                 {
                     if (CPUInfo[i].Contains("Name "))
-                        proc += CPUInfo[i].Replace("Name ", "");
+                        processor += CPUInfo[i].Replace("Name ", "");
                 }
-                RAM += " MB RAM";
+                ramSize += " MB RAM";
                 arch += " System";
 
                 // Each display field is cut to 38 characters.
                 int maxLength = 38;
-                OS = maxLength < OS.Length ? OS.Substring(0, maxLength) : OS;
-                RAM = maxLength < RAM.Length ? RAM.Substring(0, maxLength) : RAM;
-                proc = maxLength < proc.Length ? proc.Substring(0, maxLength) : proc;
+                osName = maxLength < osName.Length ? osName.Substring(0, maxLength) : osName;
+                ramSize = maxLength < ramSize.Length ? ramSize.Substring(0, maxLength) : ramSize;
+                processor = maxLength < processor.Length ? processor.Substring(0, maxLength) : processor;
                 arch = maxLength < arch.Length ? arch.Substring(0, maxLength) : arch;
 
                 // Falls back to the registry and OSVersionInfo only when neither the CPU name nor
                 // the OS caption could be parsed.
-                if (proc == "" && OS == "")
+                if (processor == "" && osName == "")
                 {
                     RegistryKey registryKey = Registry.LocalMachine;
                     registryKey = registryKey.OpenSubKey("HARDWARE\\DESCRIPTION\\System\\CentralProcessor\\0");
-                    object RegValue = registryKey.GetValue("ProcessorNameString");
+                    object processorName = registryKey.GetValue("ProcessorNameString");
                     registryKey.Close();
-                    proc = RegValue.ToString();
-                    RAM = Convert.ToString((Utils.OSVersionInfo.TotalRAM / (ulong)Math.Pow(1024, 2))) + " MB RAM";
-                    OS = "Microsoft Windows " + Utils.OSVersionInfo.OperatingSystem.ToString().Replace("Win", "");
-                    arch = Utils.OSVersionInfo.OSArchitecture + " System";
+                    processor = processorName.ToString();
+                    ramSize = Convert.ToString(OSVersionInfo.TotalRAM / (ulong)Math.Pow(1024, 2)) + " MB RAM";
+                    osName = "Microsoft Windows " + OSVersionInfo.OperatingSystem.ToString().Replace("Win", "");
+                    arch = OSVersionInfo.OSArchitecture + " System";
                 }
 
                 _systemInfo = new SystemInformationData();
-                _systemInfo.OsName = OS;
-                _systemInfo.Processor = proc;
-                _systemInfo.Ram = RAM;
+                _systemInfo.OsName = osName;
+                _systemInfo.Processor = processor;
+                _systemInfo.Ram = ramSize;
                 _systemInfo.BitVersion = arch;
                 _systemInfo.ImagePath = "";
-                _systemInfo.SystemType = GetFormatedVendorModelAndVersion(VendorName, ModelName, SystemVersion);
+                _systemInfo.SystemType = GetFormattedVendorModelAndVersion(VendorName, ModelName, SystemVersion);
             }
             catch (Exception ex)
             {
@@ -561,7 +561,7 @@ namespace ValvoZa.DW.Utils
                 // Strips the JSON-like punctuation so that each comma piece becomes "key : value";
                 // values containing ':' or ',' are dropped.
                 var items = MotherBoard.Replace("\"", "").Replace("{", "").Replace("}", "").Replace("MainBoard : ", "").Split(',').GetEnumerator();
-                var items2 = new Dictionary<string, string>();
+                var values = new Dictionary<string, string>();
 
                 while (items.MoveNext())
                 {
@@ -570,7 +570,7 @@ namespace ValvoZa.DW.Utils
                         string[] data = items.Current.ToString().Split(':');
                         if (data.Length == 2)
                         {
-                            items2.Add(data[0].Trim(), data[1].Trim());
+                            values.Add(data[0].Trim(), data[1].Trim());
                         }
                     }
                 }
@@ -581,9 +581,9 @@ namespace ValvoZa.DW.Utils
                 keysToLook.Add("Product");
                 foreach (var key in keysToLook)
                 {
-                    if (items2.ContainsKey(key))
+                    if (values.ContainsKey(key))
                     {
-                        response += string.Format("{0} ", items2[key]);
+                        response += string.Format("{0} ", values[key]);
                     }
                 }
             }
@@ -606,8 +606,8 @@ namespace ValvoZa.DW.Utils
         {
             try
             {
-                var wmiChasis = new ManagementClass("Win32_SystemEnclosure");
-                foreach (ManagementBaseObject currentContainer in wmiChasis.GetInstances())
+                var wmiChassis = new ManagementClass("Win32_SystemEnclosure");
+                foreach (ManagementBaseObject currentContainer in wmiChassis.GetInstances())
                 {
                     var currentManagementObject = (ManagementObject)currentContainer;
                     // The first valid code wins if the enclosure reports several.
@@ -669,7 +669,7 @@ namespace ValvoZa.DW.Utils
         /// Drops the version and then the model when the combined lengths reach 33 characters, so
         /// the text fits the summary.
         /// </summary>
-        private static string GetFormatedVendorModelAndVersion(string vendor, string model, string version)
+        private static string GetFormattedVendorModelAndVersion(string vendor, string model, string version)
         {
             if (vendor.Length + model.Length + version.Length < 33)
                 return string.Format("{0} {1} {2}", vendor, model, version);
@@ -686,7 +686,7 @@ namespace ValvoZa.DW.Utils
                 var wmiClass = new ManagementClass("Win32_Battery");
                 ManagementObjectCollection moc = wmiClass.GetInstances();
                 // Any battery instance counts, even when no battery is present.
-                return moc.Count > 0 ? true : false;
+                return moc.Count > 0;
             }
             catch (Exception err)
             {
