@@ -47,8 +47,8 @@ namespace ValvoZa.DW.Utils
         {
             get
             {
-                String Lang = GeneralSettings.GetInstance().Language.Value == "bp" ? "pt" : GeneralSettings.GetInstance().Language.Value;
-                return "&uuid=" + UUID.Replace("{", "").Replace("}", "") + "&clkid=" + ClickID + "&bid_lang=" + Lang + (SubSource.Length > 0 ?  "&subSource=" + SubSource : "");
+                String lang = GeneralSettings.GetInstance().Language.Value == "bp" ? "pt" : GeneralSettings.GetInstance().Language.Value;
+                return "&uuid=" + UUID.Replace("{", "").Replace("}", "") + "&clkid=" + ClickID + "&bid_lang=" + lang + (SubSource.Length > 0 ?  "&subSource=" + SubSource : "");
             }
         }
         
@@ -60,8 +60,8 @@ namespace ValvoZa.DW.Utils
         {
             get
             {
-                String Lang = GeneralSettings.GetInstance().Language.Value == "bp" ? "pt": GeneralSettings.GetInstance().Language.Value;
-                return "&uuid=" + UUID.Replace("{", "").Replace("}", "") + "&clkid=" + ClickID + "&lang=" + Lang + (SubSource.Length > 0 ? "&subSource=" + SubSource : "");
+                String lang = GeneralSettings.GetInstance().Language.Value == "bp" ? "pt": GeneralSettings.GetInstance().Language.Value;
+                return "&uuid=" + UUID.Replace("{", "").Replace("}", "") + "&clkid=" + ClickID + "&lang=" + lang + (SubSource.Length > 0 ? "&subSource=" + SubSource : "");
             }
         }
 
@@ -72,8 +72,8 @@ namespace ValvoZa.DW.Utils
         {
             get
             {
-                String Lang = GeneralSettings.GetInstance().Language.Value == "bp" ? "pt" : GeneralSettings.GetInstance().Language.Value;
-                return "&actdesc=" + UUID.Replace("{", "").Replace("}", "") + "&clkid=" + ClickID + "&bid_lang=" + Lang + (SubSource.Length > 0 ? "&subSource=" + SubSource : "");
+                String lang = GeneralSettings.GetInstance().Language.Value == "bp" ? "pt" : GeneralSettings.GetInstance().Language.Value;
+                return "&actdesc=" + UUID.Replace("{", "").Replace("}", "") + "&clkid=" + ClickID + "&bid_lang=" + lang + (SubSource.Length > 0 ? "&subSource=" + SubSource : "");
             }
         }
 
@@ -139,7 +139,7 @@ namespace ValvoZa.DW.Utils
                     new JProperty("time_stamp",
                         Logger.RemoveInvalidCharactersFromJSON(DateTime.Now.ToString().Replace(':', '.'))),
                     new JProperty("object_state",
-                        Logger.RemoveInvalidCharactersFromJSON3(specific_data_s)),
+                        Logger.RemoveInvalidCharactersAndQuote(specific_data_s)),
                     new JProperty("exception_data",
                         Logger.RemoveInvalidCharactersFromJSON(exception)),
 					new JProperty("exception_message",
@@ -175,7 +175,7 @@ namespace ValvoZa.DW.Utils
         }
 
         /// <summary>
-        /// Log rescue
+        /// Report an event to the server
         /// </summary>
         public static void Report(string source, string description, bool success, object specific_data, object infected_files = null)
         {
@@ -211,16 +211,16 @@ namespace ValvoZa.DW.Utils
                     new JProperty("time_stamp",
                         Logger.RemoveInvalidCharactersFromJSON(DateTime.Now.ToString().Replace(':', '.'))),
                     new JProperty("object_state",
-                        Logger.RemoveInvalidCharactersFromJSON3(specific_data_s)),
+                        Logger.RemoveInvalidCharactersAndQuote(specific_data_s)),
                     new JProperty("exception_data",
                         ""),
                     new JProperty("infected_files",
-                        Logger.RemoveInvalidCharactersFromJSON3(infected_files_s))
+                        Logger.RemoveInvalidCharactersAndQuote(infected_files_s))
 
                     );
 
 
-				// Key is the target URL and Value is the form body, which _asyncReportPost writes
+				// Key is the target URL and Value is the form body, which PostReport writes
 				// as UTF-8.
 				var arg = new KeyValuePair<string, string>(Links.LogUrlTracker, String.Format("log={0}", log.ToString()));
 				Logger.AsyncReportPost(arg);
@@ -248,7 +248,7 @@ namespace ValvoZa.DW.Utils
                     log_type,
                     Logger.RemoveInvalidCharactersFromJSON(Logger.ApplicationVersion),
                     Logger.RemoveInvalidCharactersFromJSON(DateTime.Now.ToString().Replace(':', '.')),
-                    Logger.RemoveInvalidCharactersFromJSON2(SystemInfo.ChosenInfo));
+                    Logger.RemoveInvalidCharactersKeepingQuotes(SystemInfo.ChosenInfo));
                 report += "}";
 
                 String url = String.Format("{0}&report={1}", Links.ReportUrlTracker, Uri.EscapeDataString(report));
@@ -309,7 +309,7 @@ namespace ValvoZa.DW.Utils
                     log_type,
                     Logger.RemoveInvalidCharactersFromJSON(Logger.ApplicationVersion),
                     Logger.RemoveInvalidCharactersFromJSON(DateTime.Now.ToString().Replace(':', '.')),
-                    Logger.RemoveInvalidCharactersFromJSON2(SystemInfo.ChosenInfo));
+                    Logger.RemoveInvalidCharactersKeepingQuotes(SystemInfo.ChosenInfo));
                 report += "}";
 
                 String url = String.Format("{0}&report={1}", trackerUrl, Uri.EscapeDataString(report));
@@ -326,12 +326,12 @@ namespace ValvoZa.DW.Utils
         /// <summary>
         /// Send a synchronous request to REST server
         /// </summary>
-        public static string SyncRequest(object _url)
+        public static string SyncRequest(object argument)
         {
             string text = "";
             try
             {
-                String url = _url as String;
+                String url = argument as String;
                 if ((url == null) || (url == ""))
                 {
                     return text;
@@ -363,8 +363,8 @@ namespace ValvoZa.DW.Utils
         {
             try
             {
-                Thread _thread = new Thread(_asyncReport);
-                _thread.Start(url);
+                Thread thread = new Thread(SendReport);
+                thread.Start(url);
             }
             catch (Exception ex)
             {
@@ -376,8 +376,8 @@ namespace ValvoZa.DW.Utils
         {
            try
             {
-                Thread _thread = new Thread(_asyncReportPost);
-                _thread.Start(url);
+                Thread thread = new Thread(PostReport);
+                thread.Start(url);
             }
             catch (Exception ex)
             {
@@ -388,11 +388,11 @@ namespace ValvoZa.DW.Utils
         /// <summary>
         /// Send an asynchronous request to REST server
         /// </summary>
-        private static void _asyncReport(object _url)
+        private static void SendReport(object argument)
         {
             try
             {
-                String url = _url as String;
+                String url = argument as String;
                 if ((url == null) || (url == ""))
                 {
                     return;
@@ -419,14 +419,14 @@ namespace ValvoZa.DW.Utils
 
 
 
-        private static void _asyncReportPost(object _url)
+        private static void PostReport(object argument)
         {
             try
             {
                 // Any argument other than KeyValuePair<string, string> throws here and is reported
                 // through NotifyLeadsExceptionEvent.
-                KeyValuePair<string, string> kvp = (KeyValuePair<string, string>)_url;
-                string url = kvp.Key;
+                KeyValuePair<string, string> report = (KeyValuePair<string, string>)argument;
+                string url = report.Key;
                 if ((url == null) || (url == ""))
                 {
                     return;
@@ -437,7 +437,7 @@ namespace ValvoZa.DW.Utils
                 // before GetResponse.
                 request.ContentType = "application/x-www-form-urlencoded";
                 request.Method = "POST";
-                byte[] data = Encoding.UTF8.GetBytes(kvp.Value);
+                byte[] data = Encoding.UTF8.GetBytes(report.Value);
                 request.UserAgent = USER_AGENT;
                 Stream stream = request.GetRequestStream();
                 stream.Write(data, 0, data.Length);
@@ -474,7 +474,7 @@ namespace ValvoZa.DW.Utils
         /// Keeps quotes, trims, and adds a quote at either end that has neither a brace nor a
         /// quote: abc becomes "abc", "abc becomes "abc", {x} is unchanged. Empty input gives "".
         /// </summary>
-        private static String RemoveInvalidCharactersFromJSON3(object data)
+        private static String RemoveInvalidCharactersAndQuote(object data)
         {
             if (data == null)
                 return "";
@@ -494,7 +494,7 @@ namespace ValvoZa.DW.Utils
         /// <summary>
         /// Keeps quotes so JSON text such as the system info survives.
         /// </summary>
-        private static String RemoveInvalidCharactersFromJSON2(object data)
+        private static String RemoveInvalidCharactersKeepingQuotes(object data)
         {
             if (data == null)
                 return "";
