@@ -27,8 +27,7 @@ namespace ValvoZa.DW.Utils
         /// Per-search time budget measured from start; recursion stops descending once it is
         /// exceeded.
         /// </summary>
-        private static int limit_ms = 30 * 1000;
-        // 30 sec
+        private static int limitMs = 30 * 1000;
 
         #region found files
         [Serializable]
@@ -78,7 +77,7 @@ namespace ValvoZa.DW.Utils
             }
         }
 
-        private static string foundFiles_FileName = "ff.bin";
+        private static string foundFilesFileName = "ff.bin";
 
         public static void SaveFoundFiles(string fileName)
         {
@@ -109,12 +108,12 @@ namespace ValvoZa.DW.Utils
 
         public static void SaveFoundFiles()
         {
-            SaveFoundFiles(foundFiles_FileName);
+            SaveFoundFiles(foundFilesFileName);
         }
 
         public static void LoadFoundFiles()
         {
-            LoadFoundFiles(foundFiles_FileName);
+            LoadFoundFiles(foundFilesFileName);
         }
 
         public static void LoadFoundFiles(string fileName)
@@ -149,22 +148,22 @@ namespace ValvoZa.DW.Utils
         }
         #endregion
 
-        #region MULTITHREADING STUFF
-        private static int current_handle_index = -1;
+        #region Multithreaded search
+        private static int currentHandleIndex = -1;
         private static ManualResetEvent[] WaitHandles;
         private static long threadBarrierCount;
-        private static List<string> FF;
+        private static List<string> searchResult;
 
         /// <summary>
         /// Worker for one root. Payload is {index, root, pattern}. The first worker to find a
-        /// match, or the last to finish, cancels the others and publishes its result in FF. Its
+        /// match, or the last to finish, cancels the others and publishes its result in searchResult. Its
         /// handle is always signalled in finally so WaitAll returns.
         /// </summary>
-        private static void search(object data)
+        private static void SearchRoot(object data)
         {
-            bool got_it = false;
+            bool found = false;
             List<string> files = null;
-            int waith_index = current_handle_index++;
+            int handleIndex = currentHandleIndex++;
             try
             {
                 if (data == null)
@@ -176,7 +175,7 @@ namespace ValvoZa.DW.Utils
                 int index;
                 int.TryParse(objects[0].ToString(), out index);
                 if (index >= 0 && index < WaitHandles.Length)
-                    waith_index = index;
+                    handleIndex = index;
 
                 string root = objects[1].ToString();
                 if (String.IsNullOrEmpty(root))
@@ -186,7 +185,7 @@ namespace ValvoZa.DW.Utils
                     return;
                 files = SearchFiles(root, pattern, true);
                 if (files != null && files.Count > 0)
-                    got_it = true;
+                    found = true;
             }
             catch(Exception ex)
             {
@@ -195,17 +194,17 @@ namespace ValvoZa.DW.Utils
             finally
             {
                 // threadBarrierCount counts workers still running; the increment afterwards keeps
-                // a later worker from also seeing zero and overwriting FF with an empty result.
-                System.Threading.Interlocked.Decrement(ref threadBarrierCount);
+                // a later worker from also seeing zero and overwriting searchResult with an empty result.
+                Interlocked.Decrement(ref threadBarrierCount);
 
-                if (got_it || System.Threading.Interlocked.Read(ref threadBarrierCount) <= 0)
+                if (found || Interlocked.Read(ref threadBarrierCount) <= 0)
                 {
-                    System.Threading.Interlocked.Increment(ref threadBarrierCount);
+                    Interlocked.Increment(ref threadBarrierCount);
                     Stop();
-                    FF = files;
+                    searchResult = files;
                 }
 
-                WaitHandles[waith_index].Set();
+                WaitHandles[handleIndex].Set();
             }
         }
 
@@ -213,7 +212,7 @@ namespace ValvoZa.DW.Utils
         /// Searches every default root in parallel and caches the first hit. Absolute names are
         /// returned as given and cached names skip the search.
         /// </summary>
-        private static string SearchPathM(string complexFileName)
+        private static string SearchPathMultithreaded(string complexFileName)
         {
             if (CancelRequested)
                 return null;
@@ -233,13 +232,13 @@ namespace ValvoZa.DW.Utils
 
             WaitHandles = new ManualResetEvent[defaultDirs.Length];
             threadBarrierCount = defaultDirs.Length;
-            current_handle_index = -1;
+            currentHandleIndex = -1;
 
             start = DateTime.Now;
             for (int i = 0; i < defaultDirs.Length; i++)
             {
                 WaitHandles[i] = new ManualResetEvent(false);
-                ThreadPool.QueueUserWorkItem(new WaitCallback(search), new object[] { i, defaultDirs[i], fileName });
+                ThreadPool.QueueUserWorkItem(new WaitCallback(SearchRoot), new object[] { i, defaultDirs[i], fileName });
             }
 
             // Reset must follow WaitAll, because Stop set CancelRequested and would otherwise
@@ -250,7 +249,7 @@ namespace ValvoZa.DW.Utils
 
             Reset();
 
-            List<string> files = FF;
+            List<string> files = searchResult;
             if (files == null || files.Count < 1)
                 return null;
 
@@ -262,7 +261,7 @@ namespace ValvoZa.DW.Utils
         public static string SearchPath(string complexFileName, bool useMultithreading)
         {
             if (useMultithreading)
-                return SearchPathM(complexFileName);
+                return SearchPathMultithreaded(complexFileName);
             else
                 return SearchPath(complexFileName);
         }
@@ -313,7 +312,7 @@ namespace ValvoZa.DW.Utils
             if (CancelRequested)
                 return null;
 
-            if ((DateTime.Now - start).TotalMilliseconds > limit_ms)
+            if ((DateTime.Now - start).TotalMilliseconds > limitMs)
                 return null;
 
             if (String.IsNullOrEmpty(root))
