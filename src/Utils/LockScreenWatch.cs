@@ -1,9 +1,3 @@
-using System.Windows.Forms;
-using Microsoft.Win32.TaskScheduler;
-using ValvoZa.DW.Utils.TaskScheduler;
-using UacHelper;
-
-
 namespace ValvoZa.DW.Utils { 
     /// <summary>
     /// session change event handler

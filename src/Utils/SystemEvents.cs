@@ -10,9 +10,9 @@ namespace ValvoZa.DW.Utils
     public class SystemIdleEventArg
     {
         public SystemIdleMode Mode { get; private set; }
-        public SystemIdleEventArg(SystemIdleMode _mode)
+        public SystemIdleEventArg(SystemIdleMode mode)
         {
-            Mode = _mode;
+            Mode = mode;
         }
     }
 
@@ -21,19 +21,19 @@ namespace ValvoZa.DW.Utils
         public SystemPowerMode Mode { get; private set; }
         public String Description { get; private set; }
 
-        public SystemPowerModeEventArg(SystemPowerMode _mode, String _description)
+        public SystemPowerModeEventArg(SystemPowerMode mode, String description)
         {
-            Mode = _mode;
-            Description = _description;
+            Mode = mode;
+            Description = description;
         }
     }
 
     public class SystemLockEventArg
     {
         public SystemLockState State { get; private set; }
-        public SystemLockEventArg(SystemLockState _state)
+        public SystemLockEventArg(SystemLockState state)
         {
-            State = _state;
+            State = state;
         }
     }
 
@@ -45,7 +45,7 @@ namespace ValvoZa.DW.Utils
     {
         #region Events various
         public event SystemIdleEventHandler Idle;
-        public event SystemPoweModeEventHandler PowerMode;
+        public event SystemPowerModeEventHandler PowerMode;
         public event LockScreenEventHandler LockState;
 
         private static SystemEvents _this;
@@ -65,7 +65,7 @@ namespace ValvoZa.DW.Utils
         {
             Microsoft.Win32.SystemEvents.SessionSwitch += new SessionSwitchEventHandler(SystemEvents_SessionSwitch);
 
-            // Thread for check is system ideal
+            // Thread that checks whether the system is idle
             CheckSystemIsIdle_Worker();
         }
 
@@ -185,7 +185,7 @@ namespace ValvoZa.DW.Utils
         }
 
         /// <summary>
-        /// A Thread for capture event "System is ideal".
+        /// A thread that raises Idle when the system becomes idle and when it is used again.
         /// </summary>
         private void CheckSystemIsIdle_Worker()
         {
@@ -193,42 +193,42 @@ namespace ValvoZa.DW.Utils
             {
                 // Polls once a minute. Idle Start fires once, 60 to 61 minutes after the last
                 // input. End fires once, within a minute of the user returning.
-                ThreadStart tSys = () =>
+                ThreadStart idleCheck = () =>
                 {
-                    TimeSpan IDLETIME = new TimeSpan(0, 60, 0);
-                    bool _idle = false;
+                    TimeSpan idleLimit = new TimeSpan(0, 60, 0);
+                    bool idle = false;
                     while (true)
                     {
-                        TimeSpan tIdle = GetIdleTime();
-                        if (tIdle > IDLETIME)
+                        TimeSpan idleTime = GetIdleTime();
+                        if (idleTime > idleLimit)
                         {
-                            if (_idle == false)
+                            if (idle == false)
                             {
                                 // Idle is raised on this background thread, not the UI thread.
                                 // Handlers that touch controls must marshal to the UI thread.
                                 Idle?.Invoke(new SystemIdleEventArg(SystemIdleMode.Start));
-                                _idle = true;
+                                idle = true;
                             }
                         }
                         else
                         {
                             // An idle time exactly equal to the limit changes nothing.
-                            if (tIdle < IDLETIME)
+                            if (idleTime < idleLimit)
                             {
-                                if (_idle)
+                                if (idle)
                                 {
                                     Idle?.Invoke(new SystemIdleEventArg(SystemIdleMode.End));
-                                    _idle = false;
+                                    idle = false;
                                 }
                             }
                         }
                         Thread.Sleep(1000 * 60);
                     }
                 };
-                Thread t = new Thread(tSys);
+                Thread thread = new Thread(idleCheck);
                 // A background thread does not keep the process alive after the main thread exits.
-                t.IsBackground = true; // Thread can stop if End Main Request
-                t.Start();
+                thread.IsBackground = true;
+                thread.Start();
             }
             catch (Exception ex)
             {
@@ -243,17 +243,17 @@ namespace ValvoZa.DW.Utils
         private static TimeSpan GetIdleTime()
         {
             TimeSpan idleTime = TimeSpan.FromMilliseconds(0);
-            LASTINPUTINFO lastInPut = new LASTINPUTINFO();
+            LASTINPUTINFO lastInput = new LASTINPUTINFO();
             // GetLastInputInfo requires cbSize set to the struct size before the call.
-            lastInPut.cbSize = Marshal.SizeOf(lastInPut);
-            lastInPut.dwTime = 0;
+            lastInput.cbSize = Marshal.SizeOf(lastInput);
+            lastInput.dwTime = 0;
 
             // If the call fails, idle time stays zero, which reads as active.
-            if (GetLastInputInfo(ref lastInPut))
+            if (GetLastInputInfo(ref lastInput))
             {
                 // Both values are milliseconds since boot. Example: tick 5,000,000 with last input
                 // 1,400,000 gives 3,600,000 ms, which is 60 minutes.
-                idleTime = TimeSpan.FromMilliseconds(GetTickCount() - lastInPut.dwTime);
+                idleTime = TimeSpan.FromMilliseconds(GetTickCount() - lastInput.dwTime);
             }
             return idleTime;
         }

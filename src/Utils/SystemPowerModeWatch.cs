@@ -1,15 +1,8 @@
-using System.Windows.Forms;
-using Microsoft.Win32.TaskScheduler;
-using Microsoft.Win32;
-using ValvoZa.DW.Utils.TaskScheduler;
-using UacHelper;
-
-
 namespace ValvoZa.DW.Utils {
     /// <summary>
     /// Raised with the new power state.
     /// </summary>
-    delegate void SystemPoweModeEventHandler(SystemPowerModeEventArg e);
+    delegate void SystemPowerModeEventHandler(SystemPowerModeEventArg e);
 
     /// <summary>
     /// state of system power mode
