@@ -13,20 +13,20 @@ namespace ValvoZa.DW.Utils
 		/// </summary>
 		public static void SetIE8EmulationMode()
 		{
-			string AppName = "ValvoZa.exe";
-			string RegistryKey = @"Software\Microsoft\Internet Explorer\Main\FeatureControl\FEATURE_BROWSER_EMULATION";
-			RegistryKey rk = Registry.CurrentUser.OpenSubKey(RegistryKey, true);
+			string appName = "ValvoZa.exe";
+			string emulationKeyPath = @"Software\Microsoft\Internet Explorer\Main\FeatureControl\FEATURE_BROWSER_EMULATION";
+			RegistryKey rk = Registry.CurrentUser.OpenSubKey(emulationKeyPath, true);
 			if(rk == null)
 			{
-				rk = Registry.CurrentUser.CreateSubKey(RegistryKey);
-				rk.SetValue(AppName, "8000", RegistryValueKind.DWord);
+				rk = Registry.CurrentUser.CreateSubKey(emulationKeyPath);
+				rk.SetValue(appName, "8000", RegistryValueKind.DWord);
 				rk.Close();
 			}
 			else
 			{
-				if(rk.GetValue(AppName) == null)
+				if(rk.GetValue(appName) == null)
 				{
-					rk.SetValue("ValvoZa.exe", "8000", RegistryValueKind.DWord);
+					rk.SetValue(appName, "8000", RegistryValueKind.DWord);
 				}
 				rk.Close();
 			}

@@ -14,7 +14,7 @@ namespace ValvoZa.DW.Utils.TaskScheduler
         #endregion Constants
 
         #region Properties
-        static Microsoft.Win32.TaskScheduler.TaskService taskService;
+        static TaskService taskService;
         static Tasks tasks;
         public static Tasks Tasks 
         {
@@ -136,7 +136,7 @@ namespace ValvoZa.DW.Utils.TaskScheduler
         {
             if (!CheckService()) return null;
 
-            var ret = new List<Task>();
+            var matchingTasks = new List<Task>();
             // An empty pattern matches every task name.
             foreach (var task in taskService.FindAllTasks(new System.Text.RegularExpressions.Regex("")))
             {
@@ -147,9 +147,9 @@ namespace ValvoZa.DW.Utils.TaskScheduler
                     if (task.Definition.Triggers.Count < 1) continue;
 
                     bool foundMatch = false;
-                    foreach (var t in task.Definition.Triggers)
+                    foreach (var taskTrigger in task.Definition.Triggers)
                     {
-                        if (t.GetType() == trigger.GetType())
+                        if (taskTrigger.GetType() == trigger.GetType())
                         {
                             foundMatch = true;
                             break;
@@ -157,12 +157,12 @@ namespace ValvoZa.DW.Utils.TaskScheduler
                     }
 
                     if (foundMatch)
-                        ret.Add(task);
+                        matchingTasks.Add(task);
                 }
                 catch (Exception) { }
             }
 
-            return ret;
+            return matchingTasks;
         }
 
         public static void CreateTask(string taskName, string execPath, string args, string description, Trigger trigger, TaskType type, bool addToTasks = true)
@@ -242,7 +242,7 @@ namespace ValvoZa.DW.Utils.TaskScheduler
                     case TaskTriggerType.Weekly:
                         // The Days bit layout (SUN=1 through SAT=0x40) is cast straight to
                         // DaysOfTheWeek, so the two bit orders have to stay the same.
-                        trigger = new WeeklyTrigger((DaysOfTheWeek)((short)taskInfo.Days));
+                        trigger = new WeeklyTrigger((DaysOfTheWeek)taskInfo.Days);
                         break;
 
                     case TaskTriggerType.Logon:
@@ -271,12 +271,10 @@ namespace ValvoZa.DW.Utils.TaskScheduler
             if (days == Days.None) return;
             try
             {
-                var theDays = (DaysOfTheWeek)((short)days);
+                var trigger = new WeeklyTrigger((DaysOfTheWeek)days);
+                trigger.StartBoundary = start;
 
-                var ex = new WeeklyTrigger(theDays);
-                ex.StartBoundary = start;
-
-                CreateTask(taskName, execPath, args, description, ex, taskType);
+                CreateTask(taskName, execPath, args, description, trigger, taskType);
             }
             catch (SchedulerException ex)
             {
@@ -295,11 +293,11 @@ namespace ValvoZa.DW.Utils.TaskScheduler
             try
             {
                 // When enabling, an existing autorun task is left unchanged and is not recreated.
-                Task taskToRemove = taskService.FindTask(TaskName_Autorun);
+                Task autorunTask = taskService.FindTask(TaskName_Autorun);
 
                 if (enable)
                 {
-                    if (taskToRemove == null)
+                    if (autorunTask == null)
                     {
                         CreateTask(
                             TaskName_Autorun,
