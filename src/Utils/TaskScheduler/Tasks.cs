@@ -152,14 +152,14 @@ namespace ValvoZa.DW.Utils.TaskScheduler {
                 var timeToGo = new DateTime(now.Year, now.Month, now.Day, Start.Hour,
 						Start.Minute, Start.Second) - DateTime.Now;
                 // Example: Start 14:30 at 14:00 today gives 1,800,000 ms.
-                int milisec = (int)timeToGo.TotalMilliseconds;
-                if (milisec >= 0) {
-                    timer.Interval = milisec;
+                int milliseconds = (int)timeToGo.TotalMilliseconds;
+                if (milliseconds >= 0) {
+                    timer.Interval = milliseconds;
                     timer.Start();
                 }
             } else if (TriggerType == TaskTriggerType.Weekly) {
                 var now = DateTime.Now;
-				var nowPlus1 = DateTime.Now;
+				var day = DateTime.Now;
 
                 // Days is treated as a bit mask with bit n for DayOfWeek n, Sunday as bit 0, so
                 // Monday checks 2.
@@ -167,16 +167,16 @@ namespace ValvoZa.DW.Utils.TaskScheduler {
                     // If neither today nor tomorrow is selected there is no firing to arm;
                     // tomorrow is taken only when today is not selected.
                     if ((((int)Days) & (int)Math.Pow(2, (int)now.AddDays(1).DayOfWeek)) != (int)Math.Pow(2, (int)now.AddDays(1).DayOfWeek)) { return; }
-					nowPlus1 = now.AddDays(1);
+					day = now.AddDays(1);
                 }
 
 				// A time for tomorrow can be up to about 48 hours away, which still fits in an int
 				// millisecond count.
-				var timeToGo = new DateTime(nowPlus1.Year, nowPlus1.Month, nowPlus1.Day, Start.Hour, Start.Minute, Start.Second) - DateTime.Now;
+				var timeToGo = new DateTime(day.Year, day.Month, day.Day, Start.Hour, Start.Minute, Start.Second) - DateTime.Now;
 
-                int milisec = (int)timeToGo.TotalMilliseconds;
-                if (milisec >= 0) {
-                    timer.Interval = milisec;
+                int milliseconds = (int)timeToGo.TotalMilliseconds;
+                if (milliseconds >= 0) {
+                    timer.Interval = milliseconds;
                     timer.Start();
                 }
             }
@@ -239,29 +239,29 @@ namespace ValvoZa.DW.Utils.TaskScheduler {
         /// go to the debug notifier.
         /// </summary>
         public static Tasks Load(string fileName) {
-            Tasks info = new Tasks();
+            Tasks tasks = new Tasks();
 
-            if (string.IsNullOrEmpty(fileName)) return info;
-            if (!File.Exists(fileName)) return info;
+            if (string.IsNullOrEmpty(fileName)) return tasks;
+            if (!File.Exists(fileName)) return tasks;
 
             try {
-                XmlSerializer xs = new XmlSerializer(typeof(Tasks));
-                if (xs != null) {
-                    using (FileStream fs = new FileStream(fileName, FileMode.Open, FileAccess.Read)) {
+                XmlSerializer serializer = new XmlSerializer(typeof(Tasks));
+                if (serializer != null) {
+                    using (FileStream stream = new FileStream(fileName, FileMode.Open, FileAccess.Read)) {
                         // Deserializing creates a new Tasks, which starts its own midnight timer,
                         // and its items are built through the parameterless TaskInfo constructor;
                         // the empty list's timer is released.
-                        Tasks empty = info;
-                        info = xs.Deserialize(fs) as Tasks;
+                        Tasks empty = tasks;
+                        tasks = serializer.Deserialize(stream) as Tasks;
                         empty.timer.Dispose();
                     }
-                    if (info == null) { info = new Tasks(); }
+                    if (tasks == null) { tasks = new Tasks(); }
                 }
             } catch (Exception e) {
                 Notifier.DebugError(e);
             }
 
-            return info;
+            return tasks;
         }
 		
         public static Tasks Load() {
@@ -284,12 +284,12 @@ namespace ValvoZa.DW.Utils.TaskScheduler {
             if (tasks == null) return;
 
             try {
-                XmlSerializer xs = new XmlSerializer(typeof(Tasks));
-                if (xs != null) {
+                XmlSerializer serializer = new XmlSerializer(typeof(Tasks));
+                if (serializer != null) {
                     // FileMode.Create truncates the file first, so a failing Serialize can leave a
                     // partial file.
-                    using (FileStream fs = new FileStream(fileName, FileMode.Create, FileAccess.Write)) {
-                        xs.Serialize(fs, tasks);
+                    using (FileStream stream = new FileStream(fileName, FileMode.Create, FileAccess.Write)) {
+                        serializer.Serialize(stream, tasks);
                     }
                 }
             } catch (Exception e) {
