@@ -128,8 +128,8 @@ namespace ValvoZa.DW.Utils
             List<string> result = new List<string>();
             try
             {
-                DriveInfo[] DRIVE = DriveInfo.GetDrives();
-                foreach (DriveInfo drive in DRIVE)
+                DriveInfo[] drives = DriveInfo.GetDrives();
+                foreach (DriveInfo drive in drives)
                 {
                     if (drive.DriveType == type)
                     {

@@ -100,11 +100,11 @@ namespace ValvoZa.DW.Utils
             if (string.IsNullOrEmpty(value))
                 return false;
 
-            string lowerC = value.ToLower();
+            string lowerValue = value.ToLower();
 
             foreach (var exclusion in Exclusions.RegistryExclusions)
             {
-                if (lowerC == exclusion || lowerC.Contains(exclusion))
+                if (lowerValue == exclusion || lowerValue.Contains(exclusion))
                     return true;
             }
 
@@ -120,11 +120,11 @@ namespace ValvoZa.DW.Utils
             if (string.IsNullOrEmpty(value))
                 return false;
 
-            string lowerC = value.ToLower();
+            string lowerValue = value.ToLower();
 
             foreach (var exclusion in Exclusions.FolderExclusions)
             {
-                if (lowerC == exclusion || lowerC.Contains(exclusion))
+                if (lowerValue == exclusion || lowerValue.Contains(exclusion))
                     return true;
             }
 

@@ -46,10 +46,10 @@ namespace ValvoZa.DW.Utils
 	    /// </summary>
 	    private static void Show(Exception ex, MessageBoxIcon icon)
 	    {
-	        String lanName = GeneralSettings.GetInstance().Language.Value.ToString();
+	        String language = GeneralSettings.GetInstance().Language.Value.ToString();
             lock (ShowMutex)
 	        {
-                MessageBox.Show(Language.translate.getLangString("Please make sure your internet connection is working and try scanning your computer again.", lanName), ApplicationName);
+                MessageBox.Show(Language.translate.getLangString("Please make sure your internet connection is working and try scanning your computer again.", language), ApplicationName);
             }
         }
 

@@ -32,11 +32,11 @@ namespace ValvoZa.DW.Utils
         /// </summary>
         public static bool IsExclusion(string value)
         {
-            string lowerC = value.ToLower();
+            string lowerValue = value.ToLower();
 
             foreach (var exclusion in Exclusions)
             {
-                if (lowerC == exclusion || lowerC.Contains(exclusion))
+                if (lowerValue == exclusion || lowerValue.Contains(exclusion))
                     return true;
             }
 
