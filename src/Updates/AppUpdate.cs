@@ -24,7 +24,7 @@ namespace ValvoZa.DW.Updates
         private Object _mutex = new Object();
         private bool _cancelRequest = false;
 
-        private string drHelperPath = System.IO.Path.GetTempPath() + "DWInstallHelper.exe";
+        private string installHelperPath = Path.GetTempPath() + "DWInstallHelper.exe";
         private CheckResult webCheckResult = null;
 
         public DownloadProgressCallback DownloadProgress;
@@ -78,18 +78,18 @@ namespace ValvoZa.DW.Updates
             _cancelRequest = true;
         }
 
-        public void IsUpTodate(Action<bool> callback)
+        public void IsUpdateAvailable(Action<bool> callback)
         {
             new Thread(() =>
             {
-                bool upToDate;
+                bool updateAvailable;
                 lock (_mutex)
                 {
                     webCheckResult = GetLatestVersion();
-                    upToDate = CurrentVersion < webCheckResult.AvailableVersion;
+                    updateAvailable = CurrentVersion < webCheckResult.AvailableVersion;
                 }
 
-                callback(upToDate);
+                callback(updateAvailable);
             }).Start();
         }
 
@@ -174,8 +174,7 @@ namespace ValvoZa.DW.Updates
             {
                 try
                 {
-                    DownloadProgressCallback cb = null;
-                    long num;
+                    long sizeInBytes;
                     Result.StartTime = DateTime.Now;
 
                     if (_cancelRequest)
@@ -197,22 +196,19 @@ namespace ValvoZa.DW.Updates
                     string url = webCheckResult.Url;
                     string localPath = webCheckResult.LocalPath;
 
-                    if (cb == null)
+                    DownloadProgressCallback progressCallback = (int progress) =>
                     {
-                        cb = (int progress) =>
+                        bool cancel = false;
+                        if (DownloadProgress != null)
                         {
-                            bool cancel = false;
-                            if (DownloadProgress != null)
-                            {
-                                cancel = DownloadProgress(progress);
-                            }
+                            cancel = DownloadProgress(progress);
+                        }
 
-                            return cancel;
-                        };
-                    }
+                        return cancel;
+                    };
 
-                    DownloadFile(url, localPath, out num, cb);
-                    webCheckResult.SizeInBytes = num;
+                    DownloadFile(url, localPath, out sizeInBytes, progressCallback);
+                    webCheckResult.SizeInBytes = sizeInBytes;
 
                     //set download ended status
                     Result.ExitStatus = IsDownloadValid() ? UpdateTerminationStatus.Completed : UpdateTerminationStatus.Failed;
@@ -262,13 +258,13 @@ namespace ValvoZa.DW.Updates
                     if (IsDownloadValid() && WinApi.IsSignatureTrusted(webCheckResult.LocalPath) &&
                         X509Certificate.CreateFromSignedFile(webCheckResult.LocalPath).Subject == X509Certificate.CreateFromSignedFile(Application.ExecutablePath).Subject)
                     {
-                        ExtractDrHelper();
+                        ExtractInstallHelper();
 
                         var psiHelper = new ProcessStartInfo()
                         {
                             UseShellExecute = true,
                             WorkingDirectory = Environment.CurrentDirectory,
-                            FileName = drHelperPath,
+                            FileName = installHelperPath,
                             Verb = "runas",
                             Arguments = "updateValvoZa;" + "setupPath=" + webCheckResult.LocalPath + " /S /runprogram /D=" + Application.StartupPath
                         };
@@ -295,7 +291,7 @@ namespace ValvoZa.DW.Updates
 
         private void StartChecking()
         {
-            bool upToDate = false;
+            bool updateAvailable = false;
 
             lock (_mutex)
             {
@@ -307,10 +303,10 @@ namespace ValvoZa.DW.Updates
                     }
 
                     webCheckResult = GetLatestVersion();
-                    upToDate = CurrentVersion < webCheckResult.AvailableVersion;
+                    updateAvailable = CurrentVersion < webCheckResult.AvailableVersion;
 
                     if (CheckEnded != null) {
-                        CheckEnded(upToDate, webCheckResult.AvailableVersion);
+                        CheckEnded(updateAvailable, webCheckResult.AvailableVersion);
                     }
                 }
                 catch(Exception ex)
@@ -372,7 +368,7 @@ namespace ValvoZa.DW.Updates
                             read = strm.Read(buffer, 0, buffer.Length);
                             newLength += read;
 
-                            int progress = (int)((double)newLength / (double)sizeInBytes * 100.0);
+                            int progress = (int)((double)newLength / sizeInBytes * 100.0);
                             bool cancel = downloadProgress(progress);
 
                             if (cancel)
@@ -436,7 +432,7 @@ namespace ValvoZa.DW.Updates
             return true;
         }
 
-        private void ExtractDrHelper()
+        private void ExtractInstallHelper()
         {
             Stream resource = Assembly.GetExecutingAssembly().GetManifestResourceStream("ValvoZa.Resources.DWInstallHelper.exe");
 
@@ -445,12 +441,12 @@ namespace ValvoZa.DW.Updates
                 return;
             }
 
-            if (File.Exists(drHelperPath))
+            if (File.Exists(installHelperPath))
             {
-                File.Delete(drHelperPath);
+                File.Delete(installHelperPath);
             }
 
-            FileStream exStream = new FileStream(drHelperPath, FileMode.Create);
+            FileStream exStream = new FileStream(installHelperPath, FileMode.Create);
             byte[] arr = new byte[resource.Length];
 
             resource.Read(arr, 0, (int)resource.Length);
@@ -465,16 +461,16 @@ namespace ValvoZa.DW.Updates
 
         public void DumpConstants()
         {
-            ExtractDrHelper();
+            ExtractInstallHelper();
 
-            Process dup = new Process();
-            string str = Path.GetTempPath() + "DwHelper_dump.txt";
+            Process helper = new Process();
+            string dumpPath = Path.GetTempPath() + "DwHelper_dump.txt";
 
-            dup.StartInfo.FileName = Path.GetTempPath() + "DWInstallHelper.exe";
-            dup.StartInfo.Arguments = "/DumpConstants";
-            dup.Start();
+            helper.StartInfo.FileName = installHelperPath;
+            helper.StartInfo.Arguments = "/DumpConstants";
+            helper.Start();
 
-            dup.WaitForExit();
+            helper.WaitForExit();
 
             WinApi.AllocConsole();
 
@@ -490,12 +486,12 @@ namespace ValvoZa.DW.Updates
 
             Console.WriteLine("------------TRACKERS-----------");
             try {
- using (StreamReader streamReader = new StreamReader(str))
- {
-     string val = streamReader.ReadToEnd();
-                Console.WriteLine(val);
-                File.Delete(str);
- }
+                using (StreamReader streamReader = new StreamReader(dumpPath))
+                {
+                    string dump = streamReader.ReadToEnd();
+                    Console.WriteLine(dump);
+                    File.Delete(dumpPath);
+                }
             }
             catch (Exception) {
             }
@@ -515,10 +511,10 @@ namespace ValvoZa.DW.Updates
 
             Console.WriteLine("\nScanner Trackers :\n\n");
             {
-                var lsRet = DriversScanner.DumpTrackers();
-                foreach (var v in lsRet)
+                var scannerTrackers = DriversScanner.DumpTrackers();
+                foreach (var tracker in scannerTrackers)
                 {
-                    Console.WriteLine(v + "\n");
+                    Console.WriteLine(tracker + "\n");
                 }
 
                 Console.WriteLine("Click to exit...");

@@ -21,7 +21,7 @@ namespace ValvoZa.DW.Updates
         UpdateResult Result { get; }
         event Action<bool> DownloadEnded;
         /// <summary>
-        /// Gives the success flag and the version that was found.
+        /// Gives whether an update is available and the version that was found.
         /// </summary>
         event Action<bool, Version> CheckEnded;
     }
