@@ -86,21 +86,19 @@ namespace ValvoZa.DW.UserSettings
 
         public void parseJSON(string json)
         {
-            JObject jsonPACK = (JObject)JsonConvert.DeserializeObject(json);
+            JObject obj = (JObject)JsonConvert.DeserializeObject(json);
             // The previous language is read before Language is overwritten, because the incoming
             // MinimizeToTrayOnClose text was produced by toJSON in that language; comparing in the
             // new language would never match.
             string prevLang = GeneralSettings.GetInstance().Language.Value.ToString();
             // Throws if the JSON lacks Language or RunApplicationAtStartupAndStartScan, or if the
             // latter is not a JSON boolean; no field is defaulted.
-            this.Language.Value = jsonPACK["Language"].ToString().Trim();
-            RunApplicationAtStartupAndStartScan.Value = (bool)jsonPACK["RunApplicationAtStartupAndStartScan"];
+            this.Language.Value = obj["Language"].ToString().Trim();
+            RunApplicationAtStartupAndStartScan.Value = (bool)obj["RunApplicationAtStartupAndStartScan"];
             // The tray flag travels as translated display text, not a bool: it is true only when
             // the text equals the "Minimize to system tray" string in the previous language, and
             // any other text, including the exit option, sets it false.
-            if (jsonPACK["MinimizeToTrayOnClose"].ToString() == translate.getLangString("Minimize to system tray", prevLang)) MinimizeToTrayOnClose.Value = true; else MinimizeToTrayOnClose.Value = false;
-
-            if (jsonPACK["MinimizeToTrayOnClose"].ToString().Trim() == translate.getLangString("Minimize to system tray", prevLang)) MinimizeToTrayOnClose.Value = true; else MinimizeToTrayOnClose.Value = false;
+            MinimizeToTrayOnClose.Value = obj["MinimizeToTrayOnClose"].ToString().Trim() == translate.getLangString("Minimize to system tray", prevLang);
         }
 
         /// <summary>
@@ -112,15 +110,14 @@ namespace ValvoZa.DW.UserSettings
         public string toJSON()
         {
             string translateTo = GeneralSettings.GetInstance().Language.Value.ToString();
-            string onLicenseExit;
-            if (MinimizeToTrayOnClose.Value) onLicenseExit = translate.getLangString("Minimize to system tray", translateTo); else onLicenseExit = translate.getLangString("Exit Driver Restore", translateTo);
-            JObject jsonPACK = new JObject();
-            jsonPACK = new JObject(
+            string closeAction;
+            if (MinimizeToTrayOnClose.Value) closeAction = translate.getLangString("Minimize to system tray", translateTo); else closeAction = translate.getLangString("Exit Driver Restore", translateTo);
+            JObject obj = new JObject(
                 new JProperty("Language", this.Language.Value),
                 new JProperty("RunApplicationAtStartupAndStartScan", RunApplicationAtStartupAndStartScan.Value),
-                new JProperty("MinimizeToTrayOnClose", onLicenseExit)
+                new JProperty("MinimizeToTrayOnClose", closeAction)
                 );
-            return jsonPACK.ToString();
+            return obj.ToString();
         }
 
         #region Apply Settings
