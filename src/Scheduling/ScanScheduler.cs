@@ -16,7 +16,7 @@ namespace ValvoZa.DW.Scheduling
     {
         private ScanScheduler() { }
         private static ScanScheduler _this = null;
-        private const string TaskSettings = "ValvoZa_ScheduledScan";
+        private const string ScheduledScanTask = "ValvoZa_ScheduledScan";
         private const string TaskAutorun  = "ValvoZa_AutorunOnStartup";
         private const string DailyHiddenScan = "ValvoZa_DailyScan";
 
@@ -46,17 +46,17 @@ namespace ValvoZa.DW.Scheduling
             string format = "dd/MM/yyyy hh:mm tt";
             // The existing task is removed before the date is checked, so a rejected date leaves
             // no scheduled scan task.
-            Scheduler.RemoveTask(TaskSettings);
+            Scheduler.RemoveTask(ScheduledScanTask);
 
             DateTime value = DateTime.Now;
-            String[] theDates = datetime.Date.Value.Split('/');
+            String[] dateParts = datetime.Date.Value.Split('/');
             // Day and month are padded to two digits so "3/7/yyyy" becomes "03/07/yyyy" and can
             // match the exact "dd/MM" parse.
-            if (theDates.Length == 3)
+            if (dateParts.Length == 3)
             {
-                if (theDates[0].Length < 2) theDates[0] = "0" + theDates[0];
-                if (theDates[1].Length < 2) theDates[1] = "0" + theDates[1];
-                datetime.Date.Value = theDates[0] + "/" + theDates[1] + "/" + theDates[2];
+                if (dateParts[0].Length < 2) dateParts[0] = "0" + dateParts[0];
+                if (dateParts[1].Length < 2) dateParts[1] = "0" + dateParts[1];
+                datetime.Date.Value = dateParts[0] + "/" + dateParts[1] + "/" + dateParts[2];
             }
             // The joined text must match "dd/MM/yyyy hh:mm tt", e.g. "03/07/yyyy 09:30 AM";
             // 24-hour times or a missing AM/PM fail.
@@ -78,13 +78,13 @@ namespace ValvoZa.DW.Scheduling
                     trigger.StartBoundary = value;
                     trigger.Enabled = true;
 
-                    Scheduler.CreateTask(TaskSettings, Application.ExecutablePath, "-scheduled", translate.getLangString("Driver Whiz scheduled scan", getValueFromXML), trigger, TaskType.Both, true);
+                    Scheduler.CreateTask(ScheduledScanTask, Application.ExecutablePath, "-scheduled", translate.getLangString("Driver Whiz scheduled scan", getValueFromXML), trigger, TaskType.Both, true);
                     break;
                 case "option2":
                     trigger = new DailyTrigger { DaysInterval = 1 };
                     trigger.StartBoundary = value;
 
-                    Scheduler.CreateTask(TaskSettings, Application.ExecutablePath, "-scheduled", translate.getLangString("Driver Whiz scheduled daily scan", getValueFromXML), trigger, TaskType.Both, true);
+                    Scheduler.CreateTask(ScheduledScanTask, Application.ExecutablePath, "-scheduled", translate.getLangString("Driver Whiz scheduled daily scan", getValueFromXML), trigger, TaskType.Both, true);
                     break;
                 case "option3":
                     // The user days are cast straight to the library flags, so both enums must
@@ -96,7 +96,7 @@ namespace ValvoZa.DW.Scheduling
                     };
                     trigger.StartBoundary = value;
 
-                    Scheduler.CreateTask(TaskSettings, Application.ExecutablePath, "-scheduled", translate.getLangString("Driver Whiz scheduled weekly scan", getValueFromXML), trigger, TaskType.Both, true);
+                    Scheduler.CreateTask(ScheduledScanTask, Application.ExecutablePath, "-scheduled", translate.getLangString("Driver Whiz scheduled weekly scan", getValueFromXML), trigger, TaskType.Both, true);
                     break;
                 case "option4":
                     // This also removes the logon autorun task and the hidden daily task, not only
@@ -119,12 +119,12 @@ namespace ValvoZa.DW.Scheduling
             string format = "dd/MM/yyyy hh:mm tt";
             DateTime value = DateTime.Now;
 
-            String[] theDates = datetime.Date.Value.Split('/');
-            if (theDates.Length == 3)
+            String[] dateParts = datetime.Date.Value.Split('/');
+            if (dateParts.Length == 3)
             {
-                if (theDates[0].Length < 2) theDates[0] = "0" + theDates[0];
-                if (theDates[1].Length < 2) theDates[1] = "0" + theDates[1];
-                datetime.Date.Value = theDates[0] + "/" + theDates[1] + "/" + theDates[2];
+                if (dateParts[0].Length < 2) dateParts[0] = "0" + dateParts[0];
+                if (dateParts[1].Length < 2) dateParts[1] = "0" + dateParts[1];
+                datetime.Date.Value = dateParts[0] + "/" + dateParts[1] + "/" + dateParts[2];
             }
 
             string date = datetime.Date.Value + " " + datetime.Time.Value;
@@ -159,7 +159,7 @@ namespace ValvoZa.DW.Scheduling
         public void RemoveAll()
         {
             Scheduler.RemoveTask(TaskAutorun);
-            Scheduler.RemoveTask(TaskSettings);
+            Scheduler.RemoveTask(ScheduledScanTask);
             Scheduler.RemoveTask(DailyHiddenScan);
         }
     }

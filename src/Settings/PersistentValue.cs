@@ -8,8 +8,8 @@ namespace ValvoZa.DW.Settings
 {
     public class PersistentValue
     {
-        private static string _settingsxml = Application.StartupPath + @"\settings.xml";
-        private static XmlHelper _xmlHelper = new XmlHelper(_settingsxml);
+        private static string _settingsPath = Application.StartupPath + @"\settings.xml";
+        private static XmlHelper _xmlHelper = new XmlHelper(_settingsPath);
 
         private string _value = "";
 
@@ -34,18 +34,17 @@ namespace ValvoZa.DW.Settings
             }
         }
 
-        public PersistentValue(string identifier, string @group = null, string defaultValue = null)
+        public PersistentValue(string identifier, string group = null, string defaultValue = null)
         {
             try {
                 Id = identifier;
-                Group = @group == null ? "UserSettings" : @group;
-                _value = "";
+                Group = group == null ? "UserSettings" : group;
 
-                _value = _xmlHelper.GetElement(identifier, @group);
+                _value = _xmlHelper.GetElement(identifier, group);
                 if (_value == null && defaultValue != null)
                 {
                     _value = defaultValue;
-                    _xmlHelper.SetElement(identifier, @group, _value);
+                    _xmlHelper.SetElement(identifier, group, _value);
                 }
             }catch(Exception ex) {
                 Logger.Report_Error(ex, "PersistentValue \nPersistentValue");
