@@ -36,7 +36,7 @@ namespace ValvoZa.DW
         /// <summary>
         /// The main entry point for the application.
         /// </summary>
-        [STAThreadAttribute]
+        [STAThread]
         static void Main(string[] args)
         {
             try

@@ -73,8 +73,8 @@ namespace ValvoZa.DW.SystemTray
             {
                 // NotifyIcon only opens its menu on right-click through its own non-public method;
                 // calling it here opens the menu at the cursor the same way.
-                MethodInfo mii = typeof(NotifyIcon).GetMethod("ShowContextMenu", BindingFlags.NonPublic | BindingFlags.Instance);
-                mii.Invoke(notifyIcon, null);
+                MethodInfo showContextMenu = typeof(NotifyIcon).GetMethod("ShowContextMenu", BindingFlags.NonPublic | BindingFlags.Instance);
+                showContextMenu.Invoke(notifyIcon, null);
             }
             else if (e.Button == MouseButtons.Left)
             {
@@ -107,7 +107,7 @@ namespace ValvoZa.DW.SystemTray
 
             if (mainForm != null)
             {
-		mainForm.Close();
+                mainForm.Close();
             }
         }
 
@@ -144,7 +144,8 @@ namespace ValvoZa.DW.SystemTray
 
             // Only these items are added to the menu, in this order, with a separator before Exit.
             this.notifyIcon.ContextMenuStrip.Items.Add(updateToolStrip);
-            this.notifyIcon.ContextMenuStrip.Items.Add(helpToolStrip); notifyIcon.ContextMenuStrip.Items.Add(new ToolStripSeparator());
+            this.notifyIcon.ContextMenuStrip.Items.Add(helpToolStrip);
+            this.notifyIcon.ContextMenuStrip.Items.Add(new ToolStripSeparator());
             this.notifyIcon.ContextMenuStrip.Items.Add(exitToolStrip);
         }
 
