@@ -30,7 +30,7 @@ namespace ValvoZa.DW.MVP
         /// <summary>
         /// The language, read once when the type is first used, as in the page classes.
         /// </summary>
-        public static string getValueFromXML = GeneralSettings.GetInstance().Language.Value.ToString();
+        public static string AppLanguage = GeneralSettings.GetInstance().Language.Value.ToString();
 
         private readonly IMainView _view;
         private readonly License _license;
@@ -337,7 +337,7 @@ namespace ValvoZa.DW.MVP
         {
             if (string.IsNullOrWhiteSpace(key))
             {
-                ShowMessageBox(translate.getLangString("Please enter your activation key.", getValueFromXML), Application.ProductName);
+                ShowMessageBox(translate.getLangString("Please enter your activation key.", AppLanguage), Application.ProductName);
                 return;
             }
 
@@ -355,7 +355,7 @@ namespace ValvoZa.DW.MVP
                 }
                 else
                 {
-                    ShowMessageBox(translate.getLangString("The activation key is not valid. Please check it and try again.", getValueFromXML), Application.ProductName);
+                    ShowMessageBox(translate.getLangString("The activation key is not valid. Please check it and try again.", AppLanguage), Application.ProductName);
                 }
             });
         }
@@ -568,12 +568,12 @@ namespace ValvoZa.DW.MVP
         {
             if (string.IsNullOrEmpty(userName) || string.IsNullOrEmpty(userEmail) || string.IsNullOrEmpty(messageText))
             {
-                ShowMessageBox(translate.getLangString("Please fill in your name, your e-mail address and your message.", getValueFromXML), Application.ProductName);
+                ShowMessageBox(translate.getLangString("Please fill in your name, your e-mail address and your message.", AppLanguage), Application.ProductName);
                 return;
             }
 
             bool sent = _scanner.SendQuestion(userName, userEmail, messageText, isSpecificMessage ? driverName : "");
-            ShowMessageBox(translate.getLangString(sent ? "Your message has been sent. Thank you." : "Your message could not be sent. Please try again later.", getValueFromXML), Application.ProductName);
+            ShowMessageBox(translate.getLangString(sent ? "Your message has been sent. Thank you." : "Your message could not be sent. Please try again later.", AppLanguage), Application.ProductName);
         }
 
         #endregion

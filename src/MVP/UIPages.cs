@@ -37,7 +37,7 @@ namespace ValvoZa.DW.MVP
             GuiFolderName = "WebUI";
             // The language value is used as a folder name, e.g.
             // StartupPath\WebUI\<lang>\settings.html.
-            String lang = Presenter.getValueFromXML;
+            String lang = Presenter.AppLanguage;
             Settings            = AppFolderPath + "\\" + GuiFolderName + "\\" + lang + "\\settings.html";
             About               = AppFolderPath + "\\" + GuiFolderName + "\\" + lang + "\\about.html";
             SupportFile         = AppFolderPath + "\\" + GuiFolderName + "\\" + lang + "\\support.chm";

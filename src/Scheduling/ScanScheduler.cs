@@ -20,7 +20,7 @@ namespace ValvoZa.DW.Scheduling
         private const string TaskAutorun  = "ValvoZa_AutorunOnStartup";
         private const string DailyHiddenScan = "ValvoZa_DailyScan";
 
-        public static string getValueFromXML = GeneralSettings.GetInstance().Language.Value.ToString();
+        public static string AppLanguage = GeneralSettings.GetInstance().Language.Value.ToString();
 
         /// <summary>
         /// Lazy singleton with no locking; first call creates the instance.
@@ -63,7 +63,7 @@ namespace ValvoZa.DW.Scheduling
             string date = datetime.Date.Value + " " + datetime.Time.Value;
             if (!DateTime.TryParseExact(date, format, CultureInfo.InvariantCulture, DateTimeStyles.None, out value))
             {
-                MessageBox.Show(translate.getLangString("Bad Date - Time values where entered!", getValueFromXML) + Environment.NewLine + translate.getLangString("Please make sure they follow this format: ", getValueFromXML) + Format, "Driver Restore");
+                MessageBox.Show(translate.getLangString("Bad Date - Time values where entered!", AppLanguage) + Environment.NewLine + translate.getLangString("Please make sure they follow this format: ", AppLanguage) + Format, "Driver Restore");
                 return;
             }
 
@@ -78,13 +78,13 @@ namespace ValvoZa.DW.Scheduling
                     trigger.StartBoundary = value;
                     trigger.Enabled = true;
 
-                    Scheduler.CreateTask(ScheduledScanTask, Application.ExecutablePath, "-scheduled", translate.getLangString("Driver Whiz scheduled scan", getValueFromXML), trigger, TaskType.Both, true);
+                    Scheduler.CreateTask(ScheduledScanTask, Application.ExecutablePath, "-scheduled", translate.getLangString("Driver Whiz scheduled scan", AppLanguage), trigger, TaskType.Both, true);
                     break;
                 case "option2":
                     trigger = new DailyTrigger { DaysInterval = 1 };
                     trigger.StartBoundary = value;
 
-                    Scheduler.CreateTask(ScheduledScanTask, Application.ExecutablePath, "-scheduled", translate.getLangString("Driver Whiz scheduled daily scan", getValueFromXML), trigger, TaskType.Both, true);
+                    Scheduler.CreateTask(ScheduledScanTask, Application.ExecutablePath, "-scheduled", translate.getLangString("Driver Whiz scheduled daily scan", AppLanguage), trigger, TaskType.Both, true);
                     break;
                 case "option3":
                     // The user days are cast straight to the library flags, so both enums must
@@ -96,7 +96,7 @@ namespace ValvoZa.DW.Scheduling
                     };
                     trigger.StartBoundary = value;
 
-                    Scheduler.CreateTask(ScheduledScanTask, Application.ExecutablePath, "-scheduled", translate.getLangString("Driver Whiz scheduled weekly scan", getValueFromXML), trigger, TaskType.Both, true);
+                    Scheduler.CreateTask(ScheduledScanTask, Application.ExecutablePath, "-scheduled", translate.getLangString("Driver Whiz scheduled weekly scan", AppLanguage), trigger, TaskType.Both, true);
                     break;
                 case "option4":
                     // This also removes the logon autorun task and the hidden daily task, not only
@@ -130,7 +130,7 @@ namespace ValvoZa.DW.Scheduling
             string date = datetime.Date.Value + " " + datetime.Time.Value;
             if (!DateTime.TryParseExact(date, format, CultureInfo.InvariantCulture, DateTimeStyles.None, out value))
             {
-                MessageBox.Show(translate.getLangString("Bad Date - Time values where entered!", getValueFromXML) + Environment.NewLine + translate.getLangString("Please make sure they follow this format: ", getValueFromXML) + Format, "Driver Restore");
+                MessageBox.Show(translate.getLangString("Bad Date - Time values where entered!", AppLanguage) + Environment.NewLine + translate.getLangString("Please make sure they follow this format: ", AppLanguage) + Format, "Driver Restore");
                 return;
             }
 
@@ -138,7 +138,7 @@ namespace ValvoZa.DW.Scheduling
             trigger.StartBoundary = value;
 
             // Uses "-dailyScan" so the launched app can tell this task apart from the user scan.
-            Scheduler.CreateTask(DailyHiddenScan, Application.ExecutablePath, "-dailyScan", translate.getLangString("Driver Whiz scheduled daily scan", getValueFromXML), trigger, TaskType.Both, true);
+            Scheduler.CreateTask(DailyHiddenScan, Application.ExecutablePath, "-dailyScan", translate.getLangString("Driver Whiz scheduled daily scan", AppLanguage), trigger, TaskType.Both, true);
         }
 
         public void OnStartup(bool add)
@@ -148,7 +148,7 @@ namespace ValvoZa.DW.Scheduling
                 LogonTrigger trigger = new LogonTrigger();
                 // The start is delayed 30 seconds after logon.
                 trigger.Delay = new TimeSpan(0, 0, 30);
-                Scheduler.CreateTask(TaskAutorun, Application.ExecutablePath, "-boot", translate.getLangString("Launches Driver Whiz after Windows Boot", getValueFromXML), trigger, TaskType.External, true);
+                Scheduler.CreateTask(TaskAutorun, Application.ExecutablePath, "-boot", translate.getLangString("Launches Driver Whiz after Windows Boot", AppLanguage), trigger, TaskType.External, true);
             }
             else
             {

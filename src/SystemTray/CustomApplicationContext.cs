@@ -22,7 +22,7 @@ namespace ValvoZa.DW.SystemTray
         private System.ComponentModel.IContainer components;
         private NotifyIcon notifyIcon;
 
-        public static string getValueFromXML = GeneralSettings.GetInstance().Language.Value.ToString();
+        public static string AppLanguage = GeneralSettings.GetInstance().Language.Value.ToString();
 
         public CustomApplicationContext(bool silent, bool isLaunchOnBoot, bool isScheduled, bool isDailyScan)
         {
@@ -132,10 +132,10 @@ namespace ValvoZa.DW.SystemTray
             this.notifyIcon.DoubleClick += new EventHandler(this.notifyIcon_DoubleClick);
             this.notifyIcon.MouseUp += new MouseEventHandler(this.notifyIcon_MouseUp);
 
-            var runScanToolStrip = new ToolStripMenuItem(translate.getLangString("Run ValvoZa", getValueFromXML));
-            var updateToolStrip = new ToolStripMenuItem(translate.getLangString("Update Now", getValueFromXML));
-            var helpToolStrip = new ToolStripMenuItem(translate.getLangString("Help", getValueFromXML));
-            var exitToolStrip = new ToolStripMenuItem(translate.getLangString("Exit", getValueFromXML));
+            var runScanToolStrip = new ToolStripMenuItem(translate.getLangString("Run ValvoZa", AppLanguage));
+            var updateToolStrip = new ToolStripMenuItem(translate.getLangString("Update Now", AppLanguage));
+            var helpToolStrip = new ToolStripMenuItem(translate.getLangString("Help", AppLanguage));
+            var exitToolStrip = new ToolStripMenuItem(translate.getLangString("Exit", AppLanguage));
 
             runScanToolStrip.Click += new System.EventHandler(this.runScanToolStrip_Click);
             updateToolStrip.Click += new System.EventHandler(this.updateToolStrip_Click);

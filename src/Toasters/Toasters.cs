@@ -8,7 +8,7 @@ namespace ValvoZa.DW.Toasters
         public static string UpdateDriverFromFolder;
         public static string InstallAvailable;
         public static string UpdatesAvailable;
-        public static string getValueFromXML;
+        public static string AppLanguage;
         /// <summary>
         /// Paths are built once, on first use of Toasters, from the language setting at that
         /// moment. A later language change is not picked up. Example:
@@ -16,10 +16,10 @@ namespace ValvoZa.DW.Toasters
         /// </summary>
         static Toasters()
         {
-            getValueFromXML = GeneralSettings.GetInstance().Language.Value.ToString();
-            UpdateDriverFromFolder = Application.StartupPath + "\\WebUI\\" + getValueFromXML + "\\toasters\\updatefromfolder.html";
-            InstallAvailable = Application.StartupPath + "\\WebUI\\" + getValueFromXML + "\\toasters\\installavailable.html";
-            UpdatesAvailable = Application.StartupPath + "\\WebUI\\" + getValueFromXML + "\\toasters\\UpdatesAvailable.html";
+            AppLanguage = GeneralSettings.GetInstance().Language.Value.ToString();
+            UpdateDriverFromFolder = Application.StartupPath + "\\WebUI\\" + AppLanguage + "\\toasters\\updatefromfolder.html";
+            InstallAvailable = Application.StartupPath + "\\WebUI\\" + AppLanguage + "\\toasters\\installavailable.html";
+            UpdatesAvailable = Application.StartupPath + "\\WebUI\\" + AppLanguage + "\\toasters\\UpdatesAvailable.html";
         }
     }
 }

@@ -14,7 +14,7 @@ namespace ValvoZa.DW.UI.Pages
     /// </summary>
     public class Overview
     {
-        public static string getValueFromXML = UserSettings.GeneralSettings.GetInstance().Language.Value.ToString();
+        public static string AppLanguage = UserSettings.GeneralSettings.GetInstance().Language.Value.ToString();
 
         private static IMainView _view;
         private static DriversScanner _scanner;
@@ -48,7 +48,7 @@ namespace ValvoZa.DW.UI.Pages
 
                 string status = _scanner.ScannerStatus == ScannerStatus.Pending ? "Your drivers have not been scanned yet."
                     : issues > 0 ? "Some of your drivers need to be updated." : "Your drivers are up to date.";
-                _view.UpdateSystemStatus(translate.getLangString(status, getValueFromXML));
+                _view.UpdateSystemStatus(translate.getLangString(status, AppLanguage));
                 _view.UpdateSummaryTotalIssues(issues);
                 _view.UpdateTotalIssuesCorrected(corrected);
 

@@ -35,7 +35,7 @@ namespace ValvoZa.DW.UI.Pages
         /// The language is read once, when the type is first used. Category names below are
         /// translated with this value and are not refreshed if the setting changes later.
         /// </summary>
-        public static string getValueFromXML = UserSettings.GeneralSettings.GetInstance().Language.Value.ToString();
+        public static string AppLanguage = UserSettings.GeneralSettings.GetInstance().Language.Value.ToString();
         
         private static IMainView _view;
         private static DriversScanner _scanner;
@@ -54,38 +54,38 @@ namespace ValvoZa.DW.UI.Pages
         private static readonly Dictionary<DriverCategory, string> DriversCategories = new Dictionary
             <DriverCategory, string>()
         {
-            { DriverCategory.Biometric, Language.translate.getLangString("Biometric Devices", getValueFromXML) },
-            { DriverCategory.Bluetooth, Language.translate.getLangString("Bluetooth Devices", getValueFromXML) },
-            { DriverCategory.CdRom, Language.translate.getLangString("DVD/CD-ROM Drives", getValueFromXML) },
-            { DriverCategory.Display, Language.translate.getLangString("Display Adapters", getValueFromXML) },
-            { DriverCategory.DiskDrives, Language.translate.getLangString("Disk Drives", getValueFromXML) },
-            { DriverCategory.Floppy, Language.translate.getLangString("Floppy Drive", getValueFromXML) },
-            { DriverCategory.FireWire, Language.translate.getLangString("Firewire Devices", getValueFromXML) },
-            { DriverCategory.HardDiskController, Language.translate.getLangString("Hard Disk Controllers", getValueFromXML) },
-            { DriverCategory.Hid, Language.translate.getLangString("Human Interface Devices", getValueFromXML) },
-            { DriverCategory.Imaging, Language.translate.getLangString("Imaging Devices", getValueFromXML) },
-            { DriverCategory.Infrared, Language.translate.getLangString("Infrared Devices", getValueFromXML) },
-            { DriverCategory.Keyboards, Language.translate.getLangString("Keyboards", getValueFromXML) },
-            { DriverCategory.Modem, Language.translate.getLangString("Modems", getValueFromXML) },
-            { DriverCategory.Multifunction, Language.translate.getLangString("Multifunction PCMCIA", getValueFromXML) },
-            { DriverCategory.Mouse, Language.translate.getLangString("Mice and other pointing devices", getValueFromXML) },
-            { DriverCategory.MemoryTechnologyDriver, Language.translate.getLangString("Memory Technology Drivers", getValueFromXML) },
-            { DriverCategory.NetAdapter, Language.translate.getLangString("Network Adapters", getValueFromXML) },
-            { DriverCategory.Pcmcia, Language.translate.getLangString("PCMCIA Devices", getValueFromXML) },
-            { DriverCategory.Ports, Language.translate.getLangString("Ports (COM &amp; LPT)", getValueFromXML) },
-            { DriverCategory.Printers, Language.translate.getLangString("Printers", getValueFromXML) },
-            { DriverCategory.SdHostAdapter, Language.translate.getLangString("SD Host Adapters", getValueFromXML) },
-            { DriverCategory.SoundVideoGameControllers, Language.translate.getLangString("Sound, video and game controllers", getValueFromXML) },
-            { DriverCategory.SmartCardReader, Language.translate.getLangString("Smart Card Readers", getValueFromXML) },
-            { DriverCategory.SystemDevices, Language.translate.getLangString("System Devices", getValueFromXML) },
-            { DriverCategory.TapeDrive, Language.translate.getLangString("Tape Drives", getValueFromXML) },
-            { DriverCategory.UsbDevices, Language.translate.getLangString("USB Devices", getValueFromXML) },
-            { DriverCategory.WinCEUsbDevices, Language.translate.getLangString("Windows CE USB Devices", getValueFromXML) },
-            { DriverCategory.WindowsPortableDevices, Language.translate.getLangString("Windows Portable Devices", getValueFromXML) },
-            { DriverCategory.Monitors, Language.translate.getLangString("Monitors", getValueFromXML) },
-            { DriverCategory.Processors, Language.translate.getLangString("Processors", getValueFromXML) },
-            { DriverCategory.PrintQueues, Language.translate.getLangString("Printers", getValueFromXML) },
-            { DriverCategory.Unknown, Language.translate.getLangString("Unknown Devices", getValueFromXML) },
+            { DriverCategory.Biometric, Language.translate.getLangString("Biometric Devices", AppLanguage) },
+            { DriverCategory.Bluetooth, Language.translate.getLangString("Bluetooth Devices", AppLanguage) },
+            { DriverCategory.CdRom, Language.translate.getLangString("DVD/CD-ROM Drives", AppLanguage) },
+            { DriverCategory.Display, Language.translate.getLangString("Display Adapters", AppLanguage) },
+            { DriverCategory.DiskDrives, Language.translate.getLangString("Disk Drives", AppLanguage) },
+            { DriverCategory.Floppy, Language.translate.getLangString("Floppy Drive", AppLanguage) },
+            { DriverCategory.FireWire, Language.translate.getLangString("Firewire Devices", AppLanguage) },
+            { DriverCategory.HardDiskController, Language.translate.getLangString("Hard Disk Controllers", AppLanguage) },
+            { DriverCategory.Hid, Language.translate.getLangString("Human Interface Devices", AppLanguage) },
+            { DriverCategory.Imaging, Language.translate.getLangString("Imaging Devices", AppLanguage) },
+            { DriverCategory.Infrared, Language.translate.getLangString("Infrared Devices", AppLanguage) },
+            { DriverCategory.Keyboards, Language.translate.getLangString("Keyboards", AppLanguage) },
+            { DriverCategory.Modem, Language.translate.getLangString("Modems", AppLanguage) },
+            { DriverCategory.Multifunction, Language.translate.getLangString("Multifunction PCMCIA", AppLanguage) },
+            { DriverCategory.Mouse, Language.translate.getLangString("Mice and other pointing devices", AppLanguage) },
+            { DriverCategory.MemoryTechnologyDriver, Language.translate.getLangString("Memory Technology Drivers", AppLanguage) },
+            { DriverCategory.NetAdapter, Language.translate.getLangString("Network Adapters", AppLanguage) },
+            { DriverCategory.Pcmcia, Language.translate.getLangString("PCMCIA Devices", AppLanguage) },
+            { DriverCategory.Ports, Language.translate.getLangString("Ports (COM &amp; LPT)", AppLanguage) },
+            { DriverCategory.Printers, Language.translate.getLangString("Printers", AppLanguage) },
+            { DriverCategory.SdHostAdapter, Language.translate.getLangString("SD Host Adapters", AppLanguage) },
+            { DriverCategory.SoundVideoGameControllers, Language.translate.getLangString("Sound, video and game controllers", AppLanguage) },
+            { DriverCategory.SmartCardReader, Language.translate.getLangString("Smart Card Readers", AppLanguage) },
+            { DriverCategory.SystemDevices, Language.translate.getLangString("System Devices", AppLanguage) },
+            { DriverCategory.TapeDrive, Language.translate.getLangString("Tape Drives", AppLanguage) },
+            { DriverCategory.UsbDevices, Language.translate.getLangString("USB Devices", AppLanguage) },
+            { DriverCategory.WinCEUsbDevices, Language.translate.getLangString("Windows CE USB Devices", AppLanguage) },
+            { DriverCategory.WindowsPortableDevices, Language.translate.getLangString("Windows Portable Devices", AppLanguage) },
+            { DriverCategory.Monitors, Language.translate.getLangString("Monitors", AppLanguage) },
+            { DriverCategory.Processors, Language.translate.getLangString("Processors", AppLanguage) },
+            { DriverCategory.PrintQueues, Language.translate.getLangString("Printers", AppLanguage) },
+            { DriverCategory.Unknown, Language.translate.getLangString("Unknown Devices", AppLanguage) },
         };
 
         #endregion
@@ -400,8 +400,8 @@ namespace ValvoZa.DW.UI.Pages
             if (_scanner.ScannerStatus == ScannerStatus.DriverUpdateInProgress)
             {
                 MessageBox.Show(
-                    string.Format(Language.translate.getLangString("Driver Whiz is busy updating your {0} device.", getValueFromXML) + Environment.NewLine +
-                                  Language.translate.getLangString("Please wait for it to complete before performing a second update.", getValueFromXML),
+                    string.Format(Language.translate.getLangString("Driver Whiz is busy updating your {0} device.", AppLanguage) + Environment.NewLine +
+                                  Language.translate.getLangString("Please wait for it to complete before performing a second update.", AppLanguage),
                         UpdateDrivers.GetInstance().DriverUnderUpdate.Name), "Driver Whiz");
                 return false;
             }

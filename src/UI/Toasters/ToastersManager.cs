@@ -51,7 +51,7 @@ namespace ValvoZa.DW.UI.Toasters
         /// Read once, when the type is first used; later language changes in settings are not
         /// picked up by ShowBalloon.
         /// </summary>
-        public static String getValueFromXML = GeneralSettings.GetInstance().Language.Value.ToString();
+        public static String AppLanguage = GeneralSettings.GetInstance().Language.Value.ToString();
 
         public void Init(DriversScanner scanner, IMainView view)
         {
@@ -146,9 +146,9 @@ namespace ValvoZa.DW.UI.Toasters
         {
             string message = 
 
-                translate.getLangString("Driver Whiz has detected that an ", getValueFromXML)+
-                translate.getLangString("Unknown", getValueFromXML)+
-                translate.getLangString(" USB device has been connected to your computer and is currently searching for the latest driver.", getValueFromXML);
+                translate.getLangString("Driver Whiz has detected that an ", AppLanguage)+
+                translate.getLangString("Unknown", AppLanguage)+
+                translate.getLangString(" USB device has been connected to your computer and is currently searching for the latest driver.", AppLanguage);
 
             // Balloon stays for 5000 ms.
             _notifyIcon.ShowBalloonTip(5000, "DriverWhiz", message, ToolTipIcon.Info);
