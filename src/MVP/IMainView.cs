@@ -1,9 +1,5 @@
 using System;
-using System.Runtime.ExceptionServices;
-using System.Security.Policy;
 using ValvoZa.DW.Scanner;
-using ValvoZa.DW.UI;
-using System.Windows.Forms;
 
 namespace ValvoZa.DW.MVP
 {
@@ -46,7 +42,7 @@ namespace ValvoZa.DW.MVP
         /// </summary>
         void StartStopScanProgressBar(string state);
         void StartStopDownloadProgressBar(int state);
-        void StartStopFixProgressBar(int state, int plength);
+        void StartStopFixProgressBar(int state, int pLength);
         string UpdateProgressColor(string value, string type);
         void EnableStartButton(bool state);
         void EnableStopButton(bool state);
@@ -65,13 +61,13 @@ namespace ValvoZa.DW.MVP
         /// <summary>
         /// Each flag stands for one row of the table.
         /// </summary>
-        void AddDisableclassTotable(bool[] value1);
+        void AddDisableclassTotable(bool[] disabledRows);
         void ShowPopupWait(bool show);
         void ShowPopupSubmitKey(bool show);
         void ShowPopupRegisterNow(bool show);
         void ShowPopupContinueRegistration(bool show);
         void ShowPopupErrorDetails(bool show);
-        void UpdateTotalErrosOnRegisterNow(int total);
+        void UpdateTotalErrorsOnRegisterNow(int total);
         void PasteLicenseKeyFromClipboard(string key);
 
         void SetErrorDetailsBody(string value);

@@ -65,11 +65,11 @@ namespace ValvoZa.DW.MVP
         /// </summary>
         bool EventContainsException(EventArgs e, bool notifyUser);
         /// <summary>
-        /// aditionalParams defaults to an empty string, not null.
+        /// additionalParams defaults to an empty string, not null.
         /// </summary>
-        void OpenRegistrationPage(ImageTypeOnCart imageTypeOnCart, string aditionalParams = "");
+        void OpenRegistrationPage(ImageTypeOnCart imageTypeOnCart, string additionalParams = "");
         void IgnoreDriverClicked(string name, string category);
-        void DriverFeedback(string name, string category, Scanner.DriverFeedbackType feedbakType, string comment);
+        void DriverFeedback(string name, string category, Scanner.DriverFeedbackType feedbackType, string comment);
         void ShowMessageBox(string message, string title);
         void ActivationLightboxClicked();
         #endregion

@@ -361,10 +361,10 @@ namespace ValvoZa.DW.MVP
         }
 
         /// <summary>
-        /// Opens the registration page with the image of the given type and aditionalParams
+        /// Opens the registration page with the image of the given type and additionalParams
         /// appended.
         /// </summary>
-        public void OpenRegistrationPage(ImageTypeOnCart imageTypeOnCart, string aditionalParams = "")
+        public void OpenRegistrationPage(ImageTypeOnCart imageTypeOnCart, string additionalParams = "")
         {
             string image = null;
             switch (imageTypeOnCart)
@@ -385,7 +385,7 @@ namespace ValvoZa.DW.MVP
                     break;
             }
 
-            OpenUrlInBrowser(Links.RegisterTracker + "&image=" + Uri.EscapeDataString(image ?? "") + aditionalParams);
+            OpenUrlInBrowser(Links.RegisterTracker + "&image=" + Uri.EscapeDataString(image ?? "") + additionalParams);
         }
 
         #endregion
@@ -551,12 +551,12 @@ namespace ValvoZa.DW.MVP
         /// <summary>
         /// The feedback goes to the driver server, then the popup thanks the user.
         /// </summary>
-        public void DriverFeedback(string name, string category, DriverFeedbackType feedbakType, string comment)
+        public void DriverFeedback(string name, string category, DriverFeedbackType feedbackType, string comment)
         {
             try
             {
-                Feedback.DriverFeedback(name, category, feedbakType, comment);
-                Feedback.Load(feedbakType == DriverFeedbackType.InstallSucceeded ? Feedback.States.SuccesfullInstallThanks : Feedback.States.FailedInstallThanks);
+                Feedback.DriverFeedback(name, category, feedbackType, comment);
+                Feedback.Load(feedbackType == DriverFeedbackType.InstallSucceeded ? Feedback.States.SuccesfullInstallThanks : Feedback.States.FailedInstallThanks);
             }
             catch (Exception ex)
             {

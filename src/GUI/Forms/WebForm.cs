@@ -18,7 +18,7 @@ using System.Linq;
 
 namespace ValvoZa.DW.GUI.Forms
 {
-    [System.Runtime.InteropServices.ComVisibleAttribute(true)]
+    [ComVisible(true)]
     public partial class WebForm : Form, IMainView
     {
         /// <summary>
@@ -68,7 +68,7 @@ namespace ValvoZa.DW.GUI.Forms
             // Update javascript
             this.webBrowser1.WebBrowserShortcutsEnabled = false;
             // Browser shortcuts and the context menu are off, so Copy, Paste and Select All work
-            // only through CkeckShortcutKey.
+            // only through CheckShortcutKey.
             this.webBrowser1.IsWebBrowserContextMenuEnabled = false;
 
             webBrowser1.ScriptErrorsSuppressed = true;
@@ -77,14 +77,14 @@ namespace ValvoZa.DW.GUI.Forms
             webBrowser1.ObjectForScripting = this;
 
             webBrowser1.Navigate(new Uri(UIPages.MainContainer));
-            webBrowser1.DocumentCompleted += this.webKitBrowser1_DocumentCompleted;
+            webBrowser1.DocumentCompleted += this.webBrowser1_DocumentCompleted;
 
             // The presenter is created after Navigate has started. This works because
             // DocumentCompleted, whose handler calls _presenter, is raised later from the message
             // loop, not inside Navigate.
             this._presenter = new Presenter(this);
 
-            webBrowser1.PreviewKeyDown += new PreviewKeyDownEventHandler(CkeckShortcutKey);
+            webBrowser1.PreviewKeyDown += new PreviewKeyDownEventHandler(CheckShortcutKey);
 
             // After this show-and-hide the form is left hidden; it appears only through
             // ShowWindowInFront or IMainView.Visible.
@@ -119,14 +119,14 @@ namespace ValvoZa.DW.GUI.Forms
         }
 
 
-        public void webKitBrowser1_DocumentCompleted(object sender, WebBrowserDocumentCompletedEventArgs e)
+        public void webBrowser1_DocumentCompleted(object sender, WebBrowserDocumentCompletedEventArgs e)
         {
-            WebBrowser c = (WebBrowser)sender;
+            WebBrowser browser = (WebBrowser)sender;
             // DocumentCompleted fires for each frame; only the fully loaded state is handled.
-            if (c.ReadyState != WebBrowserReadyState.Complete) return;
+            if (browser.ReadyState != WebBrowserReadyState.Complete) return;
 
             //Check if the code was run for the main page of the html document
-            if (e.Url.AbsolutePath != (sender as WebBrowser).Url.AbsolutePath)
+            if (e.Url.AbsolutePath != browser.Url.AbsolutePath)
                 return;
 
             // Reached only for the top-level document, whose path matched the browser's own Url
@@ -433,7 +433,7 @@ namespace ValvoZa.DW.GUI.Forms
                 + OS + "<br />" + OSArchitecture + "<br />" + RAM + "<br />" + CPU);
         }
 
-        public void UpdateTotalErrosOnRegisterNow(int total)
+        public void UpdateTotalErrorsOnRegisterNow(int total)
         {
             this.SetElementValue("registerNowTotalErrors1", "&nbsp;" + total.ToString() + "&nbsp;");
             this.SetElementValue("registerNowTotalErrors2", "&nbsp;" + total.ToString() + "&nbsp;");
@@ -621,7 +621,7 @@ namespace ValvoZa.DW.GUI.Forms
         public void SetSettingsCheckBox(string name, bool value)
         {
             // 'true' is a non-empty string and so truthy; '' clears the box.
-            this.SetElementProperty("settings_General_" + name, "checked", value ? "'true'" : "''" ); ;
+            this.SetElementProperty("settings_General_" + name, "checked", value ? "'true'" : "''" );
         }
 
         #endregion Settings
@@ -825,7 +825,7 @@ namespace ValvoZa.DW.GUI.Forms
             }
         }
 
-        public bool ShowPopupFixDetailes
+        public bool ShowPopupFixDetails
         {
             set
             {
@@ -1233,9 +1233,9 @@ namespace ValvoZa.DW.GUI.Forms
             this._presenter.IgnoreDriverClicked(name, category);
         }
 
-        public void DriverFeedback(string name, string category, DriverFeedbackType feedbakType, string comment)
+        public void DriverFeedback(string name, string category, DriverFeedbackType feedbackType, string comment)
         {
-            this._presenter.DriverFeedback(name, category, feedbakType, comment);
+            this._presenter.DriverFeedback(name, category, feedbackType, comment);
         }
 
         public void UpdateDriverPopupClicked(ValvoZa.DW.UI.Popups.UpdateDrivers.Buttons button)
@@ -1307,9 +1307,8 @@ namespace ValvoZa.DW.GUI.Forms
         {
             try
             {
-                string returnValue= this.webBrowser1.Document.InvokeScript(name, args).ToString();
-                return returnValue;
-                
+                return this.webBrowser1.Document.InvokeScript(name, args).ToString();
+
             }
             catch (Exception e)
             {
@@ -1341,15 +1340,15 @@ namespace ValvoZa.DW.GUI.Forms
 
         
 
-        public void AddDisableclassTotable(bool[] value1)
+        public void AddDisableclassTotable(bool[] disabledRows)
         {
-            // value1 must have at least four elements; only the first four are sent, and a shorter
-            // array throws.
+            // disabledRows must have at least four elements; only the first four are sent, and a
+            // shorter array throws.
             this.InvokeScriptMethod("addDisableclassToDisableArea", new object[] { 
-                value1[0],
-                value1[1],
-                value1[2],
-                value1[3]
+                disabledRows[0],
+                disabledRows[1],
+                disabledRows[2],
+                disabledRows[3]
             });
         }
         #endregion jsFunctions
@@ -1477,12 +1476,12 @@ namespace ValvoZa.DW.GUI.Forms
             }
             
             //receive message when the system is shutting down
-            const int WmQueryendsession = 0x11;
+            const int WmQueryEndSession = 0x11;
 
             // WM_QUERYENDSESSION: the session is ending. The flag is set before base.WndProc runs,
             // so closes that follow are let through by WebForm_FormClosing instead of being
             // cancelled and routed to the presenter.
-            if(m.Msg == WmQueryendsession)
+            if(m.Msg == WmQueryEndSession)
             {
                 SystemIsShuttingDown = true;
             }
@@ -1505,7 +1504,7 @@ namespace ValvoZa.DW.GUI.Forms
 
                             if(DeviceDetectedEvent != null)
                             {
-                                DeviceDetectedEvent(_getDeviceUniqueId(devBroadcastHeader));
+                                DeviceDetectedEvent(GetDeviceUniqueId(devBroadcastHeader));
                             }
                         }
                         break;
@@ -1519,7 +1518,7 @@ namespace ValvoZa.DW.GUI.Forms
             base.WndProc(ref m);
         }
 
-        private void CkeckShortcutKey(object sender, PreviewKeyDownEventArgs e)
+        private void CheckShortcutKey(object sender, PreviewKeyDownEventArgs e)
         {
             //Copy, Paste, Select all from the transparent keyboard and
             //in the Register form.
@@ -1539,8 +1538,7 @@ namespace ValvoZa.DW.GUI.Forms
                     webBrowser1.Document.ExecCommand("SelectAll", false, null);
                 }
             }
-            //Delete
-            if(e.KeyValue == 46)
+            if(e.KeyValue == (int)Keys.Delete)
             {
                 this.InvokeScriptMethod("emptySelectedTextArea", null);
             }
@@ -1586,7 +1584,7 @@ namespace ValvoZa.DW.GUI.Forms
         /// The device interface name reported by Windows serves as the id passed to
         /// DeviceDetectedEvent.
         /// </summary>
-        private string _getDeviceUniqueId(DEV_BROADCAST_DEVICEINTERFACE dvi)
+        private string GetDeviceUniqueId(DEV_BROADCAST_DEVICEINTERFACE dvi)
         {
             return dvi.Name;
         }
