@@ -1427,7 +1427,33 @@ namespace ValvoZa.DW.GUI.Forms
         /// otherwise. Example, width 4: "abc def" becomes "abc\r\ndef\r\n"; the space where the
         /// line was split is dropped, because whitespace at the start of the next piece is skipped.
         /// </summary>
-        public static String WordWrap(String the_string, int width) { int pos, next; StringBuilder sb = new StringBuilder(); String NewLine = "\r\n"; if (width < 1) return the_string; for (pos = 0; pos < the_string.Length; pos = next) { int eol = the_string.IndexOf(NewLine, pos); if (eol == -1) next = eol = the_string.Length; else next = eol + NewLine.Length; if (eol > pos) { do { int len = eol - pos; if (len > width) len = BreakLine(the_string, pos, width); sb.Append(the_string, pos, len); sb.Append(NewLine); pos += len; while (pos < eol && char.IsWhiteSpace(the_string[pos])) pos++; } while (eol > pos); } else sb.Append(NewLine); } return sb.ToString(); }
+        public static String WordWrap(String text, int width)
+        {
+            int pos, next;
+            StringBuilder sb = new StringBuilder();
+            String newLine = "\r\n";
+            if (width < 1) return text;
+            for (pos = 0; pos < text.Length; pos = next)
+            {
+                int eol = text.IndexOf(newLine, pos);
+                if (eol == -1) next = eol = text.Length;
+                else next = eol + newLine.Length;
+                if (eol > pos)
+                {
+                    do
+                    {
+                        int len = eol - pos;
+                        if (len > width) len = BreakLine(text, pos, width);
+                        sb.Append(text, pos, len);
+                        sb.Append(newLine);
+                        pos += len;
+                        while (pos < eol && char.IsWhiteSpace(text[pos])) pos++;
+                    } while (eol > pos);
+                }
+                else sb.Append(newLine);
+            }
+            return sb.ToString();
+        }
 
         /// <summary>
         /// Returns how many characters from pos fit on a line of at most max characters. It walks
