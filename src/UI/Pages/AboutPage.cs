@@ -25,7 +25,7 @@ namespace ValvoZa.DW.UI.Pages
             public string ProductVersion;
         }
 
-        #region Singelton
+        #region Singleton
 
         private static AboutPage _this;
 
@@ -57,7 +57,7 @@ namespace ValvoZa.DW.UI.Pages
         }
 
         /// <summary>
-        /// Returns true only while no view has been stored, meaning before InitPage runs.
+        /// True once InitPage has stored the view.
         /// </summary>
         public static bool IsInitialized
         {
@@ -86,18 +86,18 @@ namespace ValvoZa.DW.UI.Pages
                  ProductVersion = Logger.ApplicationVersion
             };
 
-            string serializeObject = JsonConvert.SerializeObject(data);
+            string json = JsonConvert.SerializeObject(data);
             // About data goes to the iframe domain, unlike the popups, which use
             // InvokeObjectMethodOnDomain.
-            _view.InvokeObjectMethodOnIFrameDomain(Domain, MainModel, SetMethod, serializeObject);
+            _view.InvokeObjectMethodOnIFrameDomain(Domain, MainModel, SetMethod, json);
         }
 
         /// <summary>
         /// Button values come from the page in enum order; unknown values do nothing.
         /// </summary>
-        public void PageClicked(Buttons Button)
+        public void PageClicked(Buttons button)
         {
-            switch (Button)
+            switch (button)
             {
                 case Buttons.GoToHomePage:
                     _presenter.OpenProductPage();

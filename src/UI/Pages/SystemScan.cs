@@ -143,7 +143,7 @@ namespace ValvoZa.DW.UI.Pages
             get { return _view != null; }
         }
 
-        public static bool IsScannningUsbDevice
+        public static bool IsScanningUsbDevice
         {
             get
             {
@@ -158,7 +158,7 @@ namespace ValvoZa.DW.UI.Pages
             {
                 // While a single-device scan runs, the cached list is returned as it is.
                 // Rebuilding it now would replace the page with default or partial categories.
-                if (IsScannningUsbDevice)
+                if (IsScanningUsbDevice)
                 {
                     return _categoriesWithDrivers;
                 }
@@ -166,13 +166,13 @@ namespace ValvoZa.DW.UI.Pages
                 // The list is only rebuilt from detected drivers after a scan or fix has ended. In
                 // every other status, including Scanning and Aborted, each category is shown in a
                 // placeholder state with no drivers.
-                bool state = _scanner.ScannerStatus == ScannerStatus.ScanComplete ||
+                bool hasEnded = _scanner.ScannerStatus == ScannerStatus.ScanComplete ||
                     _scanner.ScannerStatus == ScannerStatus.FixComplete ||
                     _scanner.ScannerStatus == ScannerStatus.FixAborted;
 
                 // This getter writes the backing field as a side effect. Every read replaces the
                 // cached list.
-                if (state)
+                if (hasEnded)
                     _categoriesWithDrivers = CreateDriversCategoriesList();
                 else
                     _categoriesWithDrivers = GetDefaultDriverCategories();
@@ -220,7 +220,7 @@ namespace ValvoZa.DW.UI.Pages
             {
                 // Progress callbacks from a single-device scan are dropped, so the page's saved
                 // percentage and progress bar stay as they were.
-                if (IsScannningUsbDevice)
+                if (IsScanningUsbDevice)
                     return;
 
                 SetProgressSection(e.ProgressPercentage);
@@ -353,7 +353,7 @@ namespace ValvoZa.DW.UI.Pages
             // instead requires a number that fits in Int16, and unparsable text throws out of this
             // method because it has no catch.
             var driverCategory = (DriverCategory)Enum.Parse(typeof(DriverCategory), category);
-            var driver = _scanner.DetectedDrivers[driverCategory].Find(driver1 => driver1.Name == deviceName);
+            var driver = _scanner.DetectedDrivers[driverCategory].Find(candidate => candidate.Name == deviceName);
 
             //we remove it from drivers list so we can auto select next driver afterwards
             _scanner.IgnoreDriver(driver);
@@ -519,7 +519,7 @@ namespace ValvoZa.DW.UI.Pages
                                                     ? DriversCategories[driversCategory.Key]
                                                     : driversCategory.Key.ToString(),
                                          Category = driversCategory.Key,
-                                         State = GetLowsestStateFromList(driversCategory.Value),
+                                         State = GetLowestStateFromList(driversCategory.Value),
                                          Drivers = driversCategory.Value.FindAll(driver => !driver.Ignore),
                                          CategoryName = driversCategory.Key.ToString()
                                      };
@@ -577,7 +577,7 @@ namespace ValvoZa.DW.UI.Pages
         {
             // During a single-device scan, the progress view keeps the last state it was given, so
             // the page does not switch into a scanning display.
-            if (IsScannningUsbDevice)
+            if (IsScanningUsbDevice)
             {
                 return _previousScannerStatus;
             }
@@ -593,7 +593,7 @@ namespace ValvoZa.DW.UI.Pages
             return _scanner.ScannerStatus;
         }
 
-        private static DriverScanState GetLowsestStateFromList(List<Driver> category)
+        private static DriverScanState GetLowestStateFromList(List<Driver> category)
         {
 
             if (_scanner.ScannerStatus == ScannerStatus.Pending)
@@ -631,7 +631,7 @@ namespace ValvoZa.DW.UI.Pages
                 // Choosing the landing-page driver also records it as the last click, so it stays
                 // selected on later refreshes.
                 LastClickedDriver = landingPageDriver;
-                //Set landingPage SystembImage in driver's ImagePath. If systemImagePath is not available, let ImagePath remain default image.
+                //Set landingPage SystemImage in driver's ImagePath. If systemImagePath is not available, let ImagePath remain default image.
                 if (!string.IsNullOrEmpty(_scanner.LandingPageImagePath))
                 {
                     // The driver's image is changed in place here, and that change is kept on the
@@ -692,7 +692,7 @@ namespace ValvoZa.DW.UI.Pages
 
         public static ScanSummaryData GetDriversPerState()
         {
-            int missing = 0, outOfDate = 0, inState = 0;
+            int missing = 0, outOfDate = 0, upToDate = 0;
 
             if (_scanner.DetectedDrivers != null && _scanner.DetectedDrivers.Count > 0)
             {
@@ -712,7 +712,7 @@ namespace ValvoZa.DW.UI.Pages
                                     outOfDate++;
                                     break;
                                 case DriverScanState.Installed:
-                                    inState++;
+                                    upToDate++;
                                     break;
                             }
                     }
@@ -723,7 +723,7 @@ namespace ValvoZa.DW.UI.Pages
             {
                 Missing = missing.ToString(),
                 OutOfDate = outOfDate.ToString(),
-                UpToDate = inState.ToString(),
+                UpToDate = upToDate.ToString(),
                 ScannerState = GetScannerState()
             };
         }

@@ -27,10 +27,10 @@ namespace ValvoZa.DW.UI.Pages
         private States State = States.Checking;
 
         public enum States
-        { 
-                        Checking, 
-                        IsAvailable, 
-                        NotAvailable,
+        {
+            Checking,
+            IsAvailable,
+            NotAvailable,
             Downloading,
             ReadyToInstall,
             Installing,
@@ -59,7 +59,7 @@ namespace ValvoZa.DW.UI.Pages
         {
             get
             {
-                return _view != null; ;
+                return _view != null;
             }
         }
 
@@ -98,7 +98,7 @@ namespace ValvoZa.DW.UI.Pages
             // away from Downloading, so the next progress tick returns true.
             _updater.DownloadProgress = new DownloadProgressCallback((progress) =>
             {
-                // stop downlodiing if "Cancel" was clicked => state was changed
+                // stop downloading if "Cancel" was clicked => state was changed
                 bool stop = State != States.Downloading;
 
                 UpdatePageState(progress);
@@ -166,7 +166,7 @@ namespace ValvoZa.DW.UI.Pages
         }
 
         /// <summary>
-        /// Check if old settings.bak file exists to load the licesne key
+        /// Check if old settings.bak file exists to load the license key
         /// and delete it afterwards
         /// </summary>
         private static void CheckForOldSettingsXml()
@@ -193,7 +193,7 @@ namespace ValvoZa.DW.UI.Pages
             }
             catch (Exception ex)
             {
-                Logger.Report_Error(ex, "ClassName.MethodName");
+                Logger.Report_Error(ex, "Update.CheckForOldSettingsXml");
             }
         }
     }
