@@ -22,11 +22,11 @@ namespace ValvoZa.DW.UI.Popups
         public static BrowserApplication GetBrowserType()
         {
             // This initial value is returned only when an exception is caught, including one
-            // thrown by IsIEVersionLessThen9.
+            // thrown by IsIEVersionLessThan9.
             BrowserApplication browserType = BrowserApplication.InternetExplorer7Or8;
             try
             {
-                // read browser assosiaction to http links
+                // read browser association to http links
                 using (RegistryKey userChoiceKey = Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\Shell\\Associations\\UrlAssociations\\http\\UserChoice"))
                 {
                     if (userChoiceKey == null)
@@ -47,7 +47,7 @@ namespace ValvoZa.DW.UI.Popups
                         // ProgIds are matched exactly and case-sensitively. Any other form, such
                         // as one with a suffix, falls to Unknown.
                         case "IE.HTTP":
-                            browserType = IsIEVersionLessThen9() ? BrowserApplication.InternetExplorer7Or8 : BrowserApplication.InternetExplorer9Plus;
+                            browserType = IsIEVersionLessThan9() ? BrowserApplication.InternetExplorer7Or8 : BrowserApplication.InternetExplorer9Plus;
                             break;
                         case "FirefoxURL":
                             browserType = BrowserApplication.Firefox;
@@ -68,7 +68,7 @@ namespace ValvoZa.DW.UI.Popups
             return browserType;
         }
 
-        private static bool IsIEVersionLessThen9()
+        private static bool IsIEVersionLessThan9()
         {
             // Throws if the key or value is missing; the caller's catch handles it. Version needs
             // at least major.minor.
@@ -77,8 +77,7 @@ namespace ValvoZa.DW.UI.Popups
                 version = (string)ieKey.GetValue("Version");
             Version ieVersion = new Version(version);
             // Example: "8.0.7601.17514" gives true, and "9.11.19041.0" gives false.
-            bool res = ieVersion < new Version("9.0");
-            return res;
+            return ieVersion < new Version("9.0");
         }
 
 

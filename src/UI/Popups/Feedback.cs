@@ -15,7 +15,7 @@ namespace ValvoZa.DW.UI.Popups
     class Feedback
     {
         private const string Domain = "Popups";
-        private const string RegisterNowModel = "FeedbackModel";
+        private const string FeedbackModel = "FeedbackModel";
         private const string SetMethod = "set";
         private const string HideMethod = "hide";
 
@@ -35,9 +35,9 @@ namespace ValvoZa.DW.UI.Popups
         }
 
         private static IMainView _view;
-        private static ValvoZa.DW.Scanner.DriversScanner _scanner;
+        private static DriversScanner _scanner;
 
-        public static void InitPage(IMainView view, ValvoZa.DW.Scanner.DriversScanner scanner, Presenter presenter, ValvoZa.DW.Licensing.ILicense license)
+        public static void InitPage(IMainView view, DriversScanner scanner, Presenter presenter, ValvoZa.DW.Licensing.ILicense license)
         {
             _view = view;
             _scanner = scanner;
@@ -59,16 +59,16 @@ namespace ValvoZa.DW.UI.Popups
                 State = state
             };
             // The popup model gets the whole view model as JSON; a null driver serializes as null.
-            _view.InvokeObjectMethodOnDomain(Domain, RegisterNowModel, SetMethod,JsonConvert.SerializeObject(viewModel));
+            _view.InvokeObjectMethodOnDomain(Domain, FeedbackModel, SetMethod,JsonConvert.SerializeObject(viewModel));
         }
 
-        public static void DriverFeedback(string name, string category, DriverFeedbackType feedbakType, string comment)
+        public static void DriverFeedback(string name, string category, DriverFeedbackType feedbackType, string comment)
         {
             // The category arrives as a numeric string, for example "3" becomes DriverCategory
             // value 3. A category missing from DetectedDrivers throws, and an unmatched name
             // passes a null driver on.
-            Driver driver = _scanner.DetectedDrivers[((ValvoZa.DW.Scanner.DriverCategory)(Convert.ToInt16(category)))].Find(d => d.Name == name);
-            _scanner.DriverFeedback(driver, feedbakType, comment);
+            Driver driver = _scanner.DetectedDrivers[(DriverCategory)Convert.ToInt16(category)].Find(d => d.Name == name);
+            _scanner.DriverFeedback(driver, feedbackType, comment);
         }
     }
 }
