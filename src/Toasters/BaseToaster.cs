@@ -5,7 +5,7 @@ using Newtonsoft.Json;
 namespace ValvoZa.DW.Toasters
 {
     /// <summary>
-    /// Wraps one tray notification form; subclasses set ObjectName and JsonDate before the page
+    /// Wraps one tray notification form; subclasses set ObjectName and JsonData before the page
     /// finishes loading.
     /// </summary>
     public abstract class BaseToaster
@@ -16,7 +16,7 @@ namespace ValvoZa.DW.Toasters
         protected abstract void ButtonClicked(int button, string jsonData);
         protected string ObjectName;
         protected string MethodName = "set";
-        protected string JsonDate = "";
+        protected string JsonData = "";
 
         protected BaseToaster(string pageToLoad, int width = 0, int height = 0)
         {
@@ -26,15 +26,15 @@ namespace ValvoZa.DW.Toasters
             // own.
             _toasterForm.OnPageLoad += () =>
             {
-                _toasterForm.InvokeObjectMethodOnDomain(Domain, ObjectName, MethodName, JsonDate) ;
+                _toasterForm.InvokeObjectMethodOnDomain(Domain, ObjectName, MethodName, JsonData);
                 Show(800, Int32.MaxValue, 700);
             };
             _toasterForm.ButtonClickedEvent += ButtonClicked;
         }
 
-        protected void Show(int nTimeToShow, int nTimeToStay, int nTimeToHide)
+        protected void Show(int timeToShow, int timeToStay, int timeToHide)
         {
-            _toasterForm.Show(nTimeToShow, nTimeToStay, nTimeToHide);
+            _toasterForm.Show(timeToShow, timeToStay, timeToHide);
         }
 
         public void Hide()
@@ -42,9 +42,9 @@ namespace ValvoZa.DW.Toasters
             _toasterForm.Hide(false);
         }
 
-        protected void InvokeJsMethod(string methodName, string serializeObject)
+        protected void InvokeJsMethod(string methodName, string json)
         {
-            _toasterForm.InvokeObjectMethodOnDomain(Domain, ObjectName, methodName, serializeObject);
+            _toasterForm.InvokeObjectMethodOnDomain(Domain, ObjectName, methodName, json);
         }
     }
 }

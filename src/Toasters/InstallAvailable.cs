@@ -30,7 +30,7 @@ namespace ValvoZa.DW.Toasters
 
         public InstallAvailable(Driver driver, Action<BaseToaster> onShow, Action onHide)  : base(Toasters.InstallAvailable, 300, 250)
         {
-            JsonDate = JsonConvert.SerializeObject(driver);
+            JsonData = JsonConvert.SerializeObject(driver);
             ObjectName = "InstallAvailableModel";
             _currDriver = driver;
             _onShow = onShow;
@@ -44,9 +44,7 @@ namespace ValvoZa.DW.Toasters
         {
             try
             {
-                Buttons btn = (Buttons) button;
-            
-                switch (btn)
+                switch ((Buttons)button)
                 {
                     // Install leaves the toaster open; only Not now and Dismiss hide it and report
                     // the hide.

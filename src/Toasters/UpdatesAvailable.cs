@@ -40,7 +40,7 @@ namespace ValvoZa.DW.Toasters
 
         public UpdatesAvailable(List<Driver> drivers, Action<BaseToaster> onShow, Action onHide) : base(Toasters.UpdatesAvailable, 350, 250)
         {
-            JsonDate = JsonConvert.SerializeObject(drivers);
+            JsonData = JsonConvert.SerializeObject(drivers);
             ObjectName = "UpdatesAvailableModel";
             _currList = drivers;
             _onShow = onShow;
@@ -58,9 +58,7 @@ namespace ValvoZa.DW.Toasters
                 int index = Convert.ToInt16(jsonData);
                 Driver driver = _currList[index];
 
-                Buttons btn = (Buttons)button;
-
-                switch (btn)
+                switch ((Buttons)button)
                 {
                     case Buttons.InstallNow:
                         if (InstallNowClicked != null)

@@ -18,7 +18,7 @@ namespace ValvoZa.Tests
 
         private static string[] Offered(BaseToaster toaster)
         {
-            JToken model = JToken.Parse(App.Field<string>(toaster, "JsonDate"));
+            JToken model = JToken.Parse(App.Field<string>(toaster, "JsonData"));
             return (model is JArray ? model.Select(driver => (string)driver["Name"]) : new[] { (string)model["Name"] }).ToArray();
         }
 
@@ -31,7 +31,7 @@ namespace ValvoZa.Tests
 
             BaseToaster toaster = WaitForToaster<InstallAvailable>();
             Assert.Equal(new[] { "USB Receiver" }, Offered(toaster));
-            Assert.True((bool)JToken.Parse(App.Field<string>(toaster, "JsonDate"))["IsDetectedUSBDevice"]);
+            Assert.True((bool)JToken.Parse(App.Field<string>(toaster, "JsonData"))["IsDetectedUSBDevice"]);
 
             // A second device that needs a driver gets its own toaster.
             DeviceTree.Add(@"USB\VID_0A12&PID_0001\6&1b2c", "Bluetooth", "Bluetooth Adapter", @"USB\VID_0A12&PID_0001");
