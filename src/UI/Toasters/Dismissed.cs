@@ -12,13 +12,13 @@ namespace ValvoZa.DW.UI.Toasters
     /// </summary>
     public class Dismissed : IDismiss, IDisposable
     {
-        #region Singelton
+        #region Singleton
 
         private static Dismissed _this;
 
         private Dismissed()
         {
-            string dismissedDrivers = GeneralSettings.GetInstance().DismissedDrivers.Value as string;
+            string dismissedDrivers = GeneralSettings.GetInstance().DismissedDrivers.Value;
 
             if (!String.IsNullOrEmpty(dismissedDrivers))
             {

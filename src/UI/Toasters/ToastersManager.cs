@@ -17,7 +17,7 @@ namespace ValvoZa.DW.UI.Toasters
     /// </summary>
     class ToastersManager : IToasters
     {
-        #region Singelton
+        #region Singleton
 
         private static ToastersManager _this;
 
@@ -70,8 +70,7 @@ namespace ValvoZa.DW.UI.Toasters
 
         private void OnFixCompleteEventHandler(object sender, EventArgs e)
         {
-            Driver d = SystemScan.LastClickedDriver;
-            HideDriverInToaster(d);
+            HideDriverInToaster(SystemScan.LastClickedDriver);
         }
 
         public void OnScanCompleteEventHandler(object sender, EventArgs e)
@@ -87,9 +86,9 @@ namespace ValvoZa.DW.UI.Toasters
 
                 List<Driver> drivers = new List<Driver>();
 
-                foreach (List<Driver> val in _scanner.DetectedDrivers.Values)
+                foreach (List<Driver> categoryDrivers in _scanner.DetectedDrivers.Values)
                 {
-                    drivers.AddRange(val);
+                    drivers.AddRange(categoryDrivers);
                 }
 
 
@@ -111,8 +110,7 @@ namespace ValvoZa.DW.UI.Toasters
                 // all remaining drivers.
                 if (_scanner.IsSingleDeviceScan)
                 {
-                    Driver d = drivers[0];
-                    ShowInstallAvailable(d, (Driver drv) =>
+                    ShowInstallAvailable(drivers[0], (Driver drv) =>
                     {
                         _view.NavigateToTab(Tabs.SystemScan, null);
                         SystemScan.UpdateDriverClicked(drv.Name, ((int)drv.Category).ToString(), SystemScan.UpdateClickSource.Toaster2);
@@ -127,9 +125,9 @@ namespace ValvoZa.DW.UI.Toasters
                     });
                 }
             }
-            catch (Exception e2)
+            catch (Exception ex)
             {
-                Logger.Report_Error(e2, "ToasterManager.OnScanCompleteEventHandler");
+                Logger.Report_Error(ex, "ToasterManager.OnScanCompleteEventHandler");
             }
 
             // Reached after a handled scan even when an exception was logged, so the flag lasts
@@ -167,15 +165,15 @@ namespace ValvoZa.DW.UI.Toasters
                     return;
                 }
 
-                InstallAvailable ia = new InstallAvailable(driver, OnToasterShow, OnToasterHide);
-                ia.DismissClicked += (Driver drv) =>
+                InstallAvailable toaster = new InstallAvailable(driver, OnToasterShow, OnToasterHide);
+                toaster.DismissClicked += (Driver drv) =>
                 {
                     Dismissed.Instance.Dismiss(drv);
                     // This passes the category's enum name, while the multi-driver path passes its
                     // numeric value.
-                    ValvoZa.DW.UI.Pages.SystemScan.IgnoreDriverClicked(drv.Name, (drv.Category).ToString(), false);
+                    SystemScan.IgnoreDriverClicked(drv.Name, drv.Category.ToString(), false);
                 };
-                ia.InstallNowClicked += installClickedAction;
+                toaster.InstallNowClicked += installClickedAction;
             }
             catch (Exception e)
             {
@@ -196,12 +194,12 @@ namespace ValvoZa.DW.UI.Toasters
                     return;
                 }
 
-                 UpdatesAvailable ua = new UpdatesAvailable(visible, OnToasterShow, OnToasterHide);
-                ua.DismissClicked += (Driver drv) => {
+                UpdatesAvailable toaster = new UpdatesAvailable(visible, OnToasterShow, OnToasterHide);
+                toaster.DismissClicked += (Driver drv) => {
                     Dismissed.Instance.Dismiss(drv);
-                    ValvoZa.DW.UI.Pages.SystemScan.IgnoreDriverClicked(drv.Name, ((int)drv.Category).ToString(), false);
-                 };
-                ua.InstallNowClicked += updateClicked;
+                    SystemScan.IgnoreDriverClicked(drv.Name, ((int)drv.Category).ToString(), false);
+                };
+                toaster.InstallNowClicked += updateClicked;
             }
             catch (Exception e)
             {
@@ -239,13 +237,13 @@ namespace ValvoZa.DW.UI.Toasters
                 return;
             }
 
-            UpdatesAvailable ua = _currentVisibleToaster as UpdatesAvailable;
+            UpdatesAvailable updatesToaster = _currentVisibleToaster as UpdatesAvailable;
 
-            if (ua != null && driverToHide != null)
+            if (updatesToaster != null && driverToHide != null)
             {
                 if (driverToHide.FixState == DriverFixState.Success || driverToHide.Ignore)
                 {
-                    ua.HideDriver(driverToHide);
+                    updatesToaster.HideDriver(driverToHide);
                 }
 
             }
