@@ -216,7 +216,7 @@ namespace ValvoZa.DW.Updates
                 catch(Exception ex)
                 {
                     Result.ExitStatus = UpdateTerminationStatus.Failed;
-                    Logger.Report_Error(ex, "AppUpdate\nStartDownloding");
+                    Logger.Report_Error(ex, "AppUpdate\nStartDownloading");
                 }
                 finally
                 {
